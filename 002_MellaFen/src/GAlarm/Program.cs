@@ -1,0 +1,22 @@
+using System;
+using System.Windows.Forms;
+
+namespace GAlarm
+{
+	static class Program
+	{
+		#region PFPFUNCTIONS
+		[MTAThread]
+		static void Main(string[] args)
+		{
+			// Exactly one argument, the alarm ID, is expected; any other count exits without
+			// showing a form.
+			if (args.Length == 1)
+			{
+				// A non-numeric argument makes Convert.ToInt64 throw before the form opens.
+				Application.Run(new GAlarm.PopupForm(Convert.ToInt64(args[0])));
+			}
+		}
+		#endregion
+	}
+}
