@@ -1,0 +1,11 @@
+#!/usr/bin/env bash
+# Builds every program, the stand-ins in stubs/ and the tests into one folder, out/, as the phone
+# keeps the programs in one install folder.
+set -euo pipefail
+cd "$(dirname "$0")"
+mkdir -p out
+gcc -shared -fPIC -O2 -Wall -Wno-format-truncation -o out/libdevice.so stubs/device/*.c -lm
+for p in 00*/*.csproj stubs/*/*.csproj tests/*/*.csproj; do
+  [ -f "$p" ] && dotnet build "$p" -nologo -v q -clp:ErrorsOnly
+done
+for e in out/*.exe; do cp stubs/dllmap.config "$e.config"; done

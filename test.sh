@@ -1,0 +1,19 @@
+#!/usr/bin/env bash
+# Builds everything, then runs every test assembly under Mono and Xvfb, with the registry
+# (HKCU in $HOME/.mono/registry, HKLM in $MONO_REGISTRY_PATH) and the device state in a fresh folder.
+set -euo pipefail
+cd "$(dirname "$0")"
+bash build.sh
+runner=$(find "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3" -path '*net472*' -name xunit.console.exe | head -1)
+tmp=$(mktemp -d)
+export HOME=$tmp/home MONO_REGISTRY_PATH=$tmp/registry DEVICE_STATE_DIR=$tmp/device
+export MONO_IOMAP=all LD_LIBRARY_PATH="$PWD/out"
+mkdir -p "$HOME" "$MONO_REGISTRY_PATH"
+set +e
+xvfb-run -a -s "-screen 0 480x640x24" mono "$runner" out/*.Tests.dll -noshadow -parallel none | tee "$tmp/log"
+rc=${PIPESTATUS[0]}
+set -e
+awk '/Total: [0-9]+, Errors/ { gsub(",", ""); t += $3; e += $5; f += $7; s += $9 }
+     END { printf "%d passed, %d failed, %d skipped\n", t - e - f - s, e + f, s }' "$tmp/log"
+rm -rf "$tmp"
+exit $rc
