@@ -4,6 +4,8 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 bash build.sh
+install="/Application Data/syvarel/G-Alarm"   # where the programs start each other
+mkdir -p "$install" && cp -r out/. "$install/"
 runner=$(find "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3" -path '*net472*' -name xunit.console.exe | head -1)
 tmp=$(mktemp -d)
 export HOME=$tmp/home MONO_REGISTRY_PATH=$tmp/registry DEVICE_STATE_DIR=$tmp/device
