@@ -20,5 +20,9 @@ namespace GAlarm
         public const bool IsOEM = false;
     }
 
+    public static class Variables
+    {
+    }
+
     
 }
