@@ -9,14 +9,14 @@ using System.IO;
 
 namespace GAlarm
 {
-	class Functions
+	partial class Functions
 	{
         public static string StartupPath
         {
             get
             {
                 // The folder of the calling assembly's CodeBase. Skins are looked up under it.
-                return Path.GetDirectoryName(Assembly.GetCallingAssembly().GetName().CodeBase);
+                return Path.GetDirectoryName(new Uri(Assembly.GetCallingAssembly().GetName().CodeBase).LocalPath);
             }
         }
 

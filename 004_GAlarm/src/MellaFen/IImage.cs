@@ -16,6 +16,13 @@ namespace MellaFen
             out ImageInfo info);
         uint SetImageFlags(
             uint flags);
+        /// <summary>
+        /// dstRect carries left, top, right and bottom; srcRect null draws the whole image.
+        /// </summary>
+        uint Draw(
+            IntPtr hdc,
+            ref Rectangle dstRect,
+            int[] srcRect);
         uint PushIntoSink();
         uint GetThumbnail(
             uint thumbWidth,

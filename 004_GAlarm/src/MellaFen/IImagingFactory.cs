@@ -1,0 +1,32 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace MellaFen
+{
+    /// <summary>
+    /// The phone's imaging factory (COM class 327ABDA8-072B-11D3-9D7B-0000F81EF32E). Methods must
+    /// stay in vtable order; only the slots up to the two that ASkin calls are declared.
+    /// </summary>
+    [ComImport, Guid("327ABDA7-072B-11D3-9D7B-0000F81EF32E"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    public interface IImagingFactory
+    {
+        [PreserveSig]
+        uint CreateImageFromStream();
+        [PreserveSig]
+        uint CreateImageFromFile([MarshalAs(UnmanagedType.LPWStr)] string filename, out IImage image);
+        [PreserveSig]
+        uint CreateImageFromBuffer([MarshalAs(UnmanagedType.LPArray)] byte[] buffer, uint size, BufferDisposalFlag disposalFlag, out IImage image);
+    }
+
+    /// <summary>
+    /// The imaging pixel format ids that ImageInfo carries (the GDI+ values).
+    /// </summary>
+    public enum PixelFormatID
+    {
+        PixelFormat16bppRGB565 = 0x00021005,
+        PixelFormat24bppRGB = 0x00021808,
+        PixelFormat32bppRGB = 0x00022009,
+        PixelFormat32bppARGB = 0x0026200A,
+        PixelFormat32bppPARGB = 0x000E200B
+    }
+}
