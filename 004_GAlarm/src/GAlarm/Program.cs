@@ -264,7 +264,8 @@ namespace GAlarm
                     rk.Flush(); rk.Close();
                 }
 
-                Application.Run(new frmMain(alarm, tasky));
+                frmMain frm = new frmMain(alarm, tasky);
+                if (!frm.IsDisposed) Application.Run(frm);
                 Debug.W("ScrProg", "Alarm ended");
 
                 // FLIGHT MODE

@@ -449,7 +449,7 @@ namespace GAlarm
 						// A maze needs name.txt, name.png (drawn texture) and name_s.png
 						// (collision image). Only the first line of the .txt file, "x,y", is read
 						// as the start position in NextMaze.
-						Name = file.Replace(Functions.StartupPath + "\\mazes\\", "").Replace(".txt", "");
+						Name = Path.GetFileNameWithoutExtension(file);
 
 						if (File.Exists(Functions.StartupPath + "\\mazes\\" + Name + ".png") == true &&
 							File.Exists(Functions.StartupPath + "\\mazes\\" + Name + "_s.png") == true)
@@ -2133,9 +2133,9 @@ namespace GAlarm
 
 		private void PrepareBackBuffer()
 		{
-			// A 16-bit RGB565 buffer in layout pixels. It is kept across paints, because
+			// A 32-bit RGB buffer in layout pixels. It is kept across paints, because
 			// DisposeBackBuffer does nothing.
-			if (myBackBuffer == null) myBackBuffer = ABitmap.Bmp(AScale.FullWidth() * AScale.Ratio, AScale.FullHeight(true) * AScale.Ratio, System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
+			if (myBackBuffer == null) myBackBuffer = ABitmap.Bmp(AScale.FullWidth() * AScale.Ratio, AScale.FullHeight(true) * AScale.Ratio, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
 			if (myBackBufferGraphics == null) myBackBufferGraphics = Graphics.FromImage(myBackBuffer);
 		}
 
@@ -2288,12 +2288,12 @@ namespace GAlarm
 
 						// Apply physics
 
-						ABall.Ball newball = this.ApplyDevicePhysics(
+						ABall.Ball movedball = this.ApplyDevicePhysics(
 							currentGVector,
 							this.myBall.myBall,
 							newTickCount - this.myLastPaint);
 
-						this.myBall.myBall = this.ApplyScreenBounds(newball);
+						this.myBall.myBall = this.ApplyScreenBounds(movedball);
 
 						this.myLastPaint = newTickCount;
 					}
