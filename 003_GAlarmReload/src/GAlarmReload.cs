@@ -453,12 +453,12 @@ namespace GAlarmReload
 		/// state.
 		/// </summary>
 		private static void RegNextAlarm(DateTime nextAl, int Days) {
-			// The date is moved back 1600 years before it is compared and stored.
+			DateTime piece5 = nextAl;
+			// The date is moved back 1600 years before it is stored.
 			nextAl = nextAl.AddYears(-1600);
 			// Minutes since midnight: 07:30 gives 450, stored as two little-endian bytes {0xC2,
 			// 0x01}.
 			int target = nextAl.Hour * 60 + nextAl.Minute;
-			DateTime piece5 = nextAl;
 			// Day bits are dropped when the alarm is more than a week away.
 			if (piece5 > Functions.Now().AddDays(7)) {
 				Days = 0;
