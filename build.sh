@@ -5,6 +5,11 @@ set -euo pipefail
 cd "$(dirname "$0")"
 mkdir -p out
 gcc -shared -fPIC -O2 -Wall -Wno-format-truncation -o out/libdevice.so stubs/device/*.c -lm
+# A program that another starts by its phone path (\dir\x.exe) misses its x.exe.config under Mono,
+# so the device stand-in is also found under each name the code gives the phone's DLLs.
+for n in coredll.dll CoreDLL.dll CoreDll.dll libcoredll.so toolhelp.dll Toolhelp.dll cellcore.dll SamsungMobileSDK_1.dll aygshell.dll; do
+  ln -sf libdevice.so "out/$n"
+done
 for p in 00*/*.csproj stubs/*/*.csproj tests/*/*.csproj; do
   [ -f "$p" ] && dotnet build "$p" -nologo -v q -clp:ErrorsOnly
 done

@@ -5019,6 +5019,9 @@ namespace GAlarm
 			this.Name = "frmMain";
 			this.Text = "G-Alarm";
 			this.WindowState = System.Windows.Forms.FormWindowState.Maximized;
+			// Without a window manager maximizing does not resize the window; the phone's screen is all of it.
+			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
+			this.Bounds = Screen.PrimaryScreen.Bounds;
 
 			this.MouseUp += new System.Windows.Forms.MouseEventHandler(this.frmMain_MouseUp);
 			this.LostFocus += new System.EventHandler(this.frmMain_LostFocus);
