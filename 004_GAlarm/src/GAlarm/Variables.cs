@@ -22,6 +22,7 @@ namespace GAlarm
 
     public static class Variables
     {
+        public static bool Debug = false;
     }
 
     
