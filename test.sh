@@ -13,7 +13,7 @@ export MONO_IOMAP=all LD_LIBRARY_PATH="$PWD/out"
 mkdir -p "$HOME" "$MONO_REGISTRY_PATH"
 set +e
 rc=0
-for t in out/*.Tests.dll; do   # one runner per assembly: Mono aborts when a second one loads in the same run
+for t in out/*.Tests.dll; do   # one runner each: Mono aborts when one runner loads a second test assembly
   xvfb-run -a -s "-screen 0 480x640x24" mono "$runner" "$t" -noshadow -parallel none | tee -a "$tmp/log"
   [ "${PIPESTATUS[0]}" = 0 ] || rc=1
 done
