@@ -9,14 +9,14 @@ using System.IO;
 
 namespace GAlarm
 {
-	class Functions
+	partial class Functions
 	{
         public static string StartupPath
         {
             get
             {
                 // The folder of the calling assembly's CodeBase. Skins are looked up under it.
-                return Path.GetDirectoryName(Assembly.GetCallingAssembly().GetName().CodeBase);
+                return Path.GetDirectoryName(new Uri(Assembly.GetCallingAssembly().GetName().CodeBase).LocalPath);
             }
         }
 
@@ -299,16 +299,16 @@ namespace GAlarm
                     0, DateTimeKind.Local);
             }
             catch {
-                // Second attempt, used if StartTime can't be parsed. It reuses the stored month
-                // and day as hour and minute.
+                // Second attempt, used if StartTime can't be parsed. It takes the stored hour
+                // and minute.
                 try
                 {
                     a.OneTime = new DateTime(
                         Convert.ToInt32(OneTime[0]),
                         Convert.ToInt32(OneTime[1]),
                         Convert.ToInt32(OneTime[2]),
-                        Convert.ToInt32(OneTime[0]),
-                        Convert.ToInt32(OneTime[1]),
+                        Convert.ToInt32(OneTime[3]),
+                        Convert.ToInt32(OneTime[4]),
                         0, DateTimeKind.Local);
                 }
                 catch

@@ -74,9 +74,9 @@ namespace GAlarm
             MellaFen.ASkin.ForeColor = new SolidBrush(Variables.FGColor);
 
             nAlarm = new Alarm();
-            // If the alarm's registry key is missing or OneTime is malformed, the pop-up asks the
-            // application to exit and stops building the form. The controls below are then never
-            // created.
+            // If the alarm's registry key is missing or OneTime is malformed, the pop-up disposes
+            // itself and stops building the form, so Main shows no window. The controls below are
+            // then never created.
             try
             {
                 nAlarm.StartTime = Functions.GetAlReg(ID, "StartTime", nAlarm.StartTime);
@@ -94,7 +94,7 @@ namespace GAlarm
                     Convert.ToInt32(OneTime[4]),
                     Convert.ToInt32(OneTime[5]), DateTimeKind.Local);
             }
-            catch { Application.Exit(); return; }
+            catch { Dispose(); return; }
 
             // The editable time is today's date plus the stored StartTime hour and minute. Only
             // the hour and minute survive when the alarm is saved, so the date part matters just
@@ -113,7 +113,7 @@ namespace GAlarm
             {
                 actualSkin = Functions.StartupPath + @"\skins\default\frmPopup\bg.jpg";
             }
-            Wallpaper = (Bitmap)ABmp.ABitmap.Bmp(actualSkin);
+            Wallpaper = (Bitmap)ABmp.ABitmap.Bmp(actualSkin.Replace('\\', '/'));
             
             lblClock = new MellaFen.ALabel();
             lblClock.Owner = this;
@@ -328,7 +328,7 @@ namespace GAlarm
         #region Paint
 
         /// <summary>
-        /// Draws off-screen into a fresh 16-bit buffer, then copies it to the screen in one go. The
+        /// Draws off-screen into a fresh 32-bit buffer, then copies it to the screen in one go. The
         /// buffer is created and disposed on every paint.
         /// </summary>
         protected override void OnPaint(PaintEventArgs e)
@@ -347,10 +347,6 @@ namespace GAlarm
 
         private void DoOnPaint(Graphics bGraphics, Rectangle DrawRect, MellaFen.ASubPage thisS)
         {
-            // One device context is taken for the whole pass and handed to the controls that draw
-            // through it. It is released at the end.
-            IntPtr hdc = (IntPtr)bGraphics.GetHdc();
-
             if (Wallpaper != null)
             {
                 // Stretches the background to the scaled 180 by 150 area, whatever the image's own
@@ -363,6 +359,10 @@ namespace GAlarm
             }
             else
                 bGraphics.Clear(Color.Black);
+
+            // One device context is taken, after the background is drawn, for the rest of the pass
+            // and handed to the controls that draw through it. It is released at the end.
+            IntPtr hdc = (IntPtr)bGraphics.GetHdc();
 
             #region Stickies
 
@@ -426,7 +426,7 @@ namespace GAlarm
             // The buffer matches the working area, so DrawImage at 0,0 covers the whole form.
             myBackBuffer = ABmp.ABitmap.Bmp(Screen.PrimaryScreen.WorkingArea.Width,
                 Screen.PrimaryScreen.WorkingArea.Height,
-                System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
+                System.Drawing.Imaging.PixelFormat.Format32bppRgb);
             myBackBufferGraphics = Graphics.FromImage(myBackBuffer);
         }
 

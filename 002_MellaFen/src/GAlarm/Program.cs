@@ -13,8 +13,10 @@ namespace GAlarm
 			// showing a form.
 			if (args.Length == 1)
 			{
-				// A non-numeric argument makes Convert.ToInt64 throw before the form opens.
-				Application.Run(new GAlarm.PopupForm(Convert.ToInt64(args[0])));
+				// A non-numeric argument makes Convert.ToInt64 throw before the form opens. An alarm
+				// that cannot be read leaves the form disposed, and no window opens.
+				GAlarm.PopupForm frm = new GAlarm.PopupForm(Convert.ToInt64(args[0]));
+				if (!frm.IsDisposed) Application.Run(frm);
 			}
 		}
 		#endregion

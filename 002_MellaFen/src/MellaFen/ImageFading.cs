@@ -81,9 +81,7 @@ namespace MellaFen
     /// </summary>
     [ComImport, Guid("327ABDA9-072B-11D3-9D7B-0000F81EF32E"),
     InterfaceType (ComInterfaceType.InterfaceIsIUnknown),
-    ComVisible(true),
-    SecurityPermission(System.Security.Permissions.SecurityAction.LinkDemand, 
-          Flags=System.Security.Permissions.SecurityPermissionFlag.UnmanagedCode | System.Security.Permissions.SecurityPermissionFlag.Infrastructure)]
+    ComVisible(true)]
     public interface IImage
     {
 
@@ -103,6 +101,9 @@ namespace MellaFen
     uint SetImageFlags (
             uint flags
         );
+
+    [MethodImplAttribute(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)][PreserveSig]
+    uint Draw(IntPtr hdc, ref Rectangle dstRect, SrcRect srcRect);
 
     [MethodImplAttribute(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)][PreserveSig]
     uint PushIntoSink ();
