@@ -5,6 +5,7 @@ set -euo pipefail
 cd "$(dirname "$0")"
 mkdir -p out
 gcc -shared -fPIC -O2 -Wall -Wno-format-truncation -o out/libdevice.so stubs/device/*.c -lm
+gcc -shared -fPIC -O2 -Wall -o out/libole32.so stubs/ole32/ole32.c -l:libgdiplus.so.0
 for p in 00*/*.csproj stubs/*/*.csproj tests/*/*.csproj; do
   [ -f "$p" ] && dotnet build "$p" -nologo -v q -clp:ErrorsOnly
 done
