@@ -6,7 +6,7 @@ cd "$(dirname "$0")"
 mkdir -p out
 gcc -shared -fPIC -O2 -Wall -Wno-format-truncation -o out/libdevice.so stubs/device/*.c -lm
 gcc -shared -fPIC -O2 -Wall -o out/libole32.so stubs/ole32/ole32.c -l:libgdiplus.so.0
-for p in 00*/*.csproj stubs/*/*.csproj tests/*/*.csproj; do
+for p in 00*/*.csproj 00*/example/*.csproj stubs/*/*.csproj tests/*/*.csproj; do
   [ -f "$p" ] && dotnet build "$p" -nologo -v q -clp:ErrorsOnly
 done
 for e in out/*.exe; do cp stubs/dllmap.config "$e.config"; done

@@ -9,7 +9,7 @@ namespace MellaFen
 	class ASkin
 	{
 		public static string Skin = "default";
-		public static string StartupPath = Path.GetDirectoryName(Assembly.GetCallingAssembly().GetName().CodeBase);
+		public static string StartupPath = Path.GetDirectoryName(new Uri(Assembly.GetCallingAssembly().GetName().CodeBase).LocalPath);
 		public static Brush ForeColor = new SolidBrush(Color.WhiteSmoke);
 
 		/// <summary>
