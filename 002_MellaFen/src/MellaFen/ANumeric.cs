@@ -97,12 +97,12 @@ namespace MellaFen
 				// raises ValueChanged. If the maximum is no longer above the minimum it is pushed
 				// to min+1: MinValue = 100 with max 100 gives max 101.
 				minValue =value;
+				if (maxValue <= this.minValue)
+					this.MaxValue = this.minValue+1;
 				if (this.ivalue < this.minValue)
 				{
 					Value = minValue;
 				}
-				if (maxValue <= this.minValue)
-					this.MaxValue = this.minValue+1;
 			}
 		}
         
@@ -120,12 +120,12 @@ namespace MellaFen
 				// This mirrors MinValue, keeping min below max. MaxValue = -5 with min 0 gives min
 				// -6.
 				maxValue = value;
+				if (minValue >= maxValue)
+					this.MinValue = this.maxValue-1;
 				if (this.ivalue > this.maxValue)
 				{
 					Value = maxValue;
 				}
-				if (minValue >= maxValue)
-					this.MinValue = this.maxValue-1;
 			}
 		}
 		
