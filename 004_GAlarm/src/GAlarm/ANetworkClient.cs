@@ -10,6 +10,25 @@ namespace GAlarm
     public delegate void ConnectionRead(ANetworkClient ci, String text);
     public delegate void ConnectionClosed(ANetworkClient ci);
 
+    /// <summary>
+    /// A connected TCP socket that commands are written to, one UTF-8 line each. Replies are
+    /// read by the caller straight from Socket.
+    /// </summary>
+    public class ANetworkClient
+    {
+        public Socket Socket;
+
+        public ANetworkClient(Socket socket)
+        {
+            this.Socket = socket;
+        }
+
+        public void Send(String text)
+        {
+            this.Socket.Send(System.Text.Encoding.UTF8.GetBytes(text + "\n"));
+        }
+    }
+
 
 
 }

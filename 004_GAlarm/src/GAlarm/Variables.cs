@@ -22,6 +22,8 @@ namespace GAlarm
 
     public static class Variables
     {
+        public static bool Debug = false;
+        public static string CurrentSong = "";
     }
 
     

@@ -24,7 +24,9 @@ namespace GAlarm
 
 		~mplay()
 		{
-			Dispose();
+			// Sent from the finalizer's own thread: Mono makes no new thread once it shuts down.
+			this.FastSendCommand = "fast_exit";
+			DoFastSend();
 		}
 
 
