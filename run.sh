@@ -13,6 +13,10 @@ exe=$1; shift
 case "$exe" in
   ga_clean.exe|GAlarmReload.exe) exec mono "$install/$exe" "$@" ;;
 esac
+# The alarm screen plays through the media player stand-in on 127.0.0.1:10717, started unless one listens.
+if [ "$exe" = GAlarmScreen.exe ] && ! (exec 3<>/dev/tcp/127.0.0.1/10717) 2>/dev/null; then
+  mono "$install/MediaPlayer.exe" &
+fi
 if [ -z "${DISPLAY:-}" ]; then
   exec xvfb-run -a -s "-screen 0 480x640x24" mono "$install/$exe" "$@"
 fi

@@ -12,8 +12,11 @@ export HOME=$tmp/home MONO_REGISTRY_PATH=$tmp/registry DEVICE_STATE_DIR=$tmp/dev
 export MONO_IOMAP=all LD_LIBRARY_PATH="$PWD/out"
 mkdir -p "$HOME" "$MONO_REGISTRY_PATH"
 set +e
-xvfb-run -a -s "-screen 0 480x640x24" mono "$runner" out/*.Tests.dll -noshadow -parallel none | tee "$tmp/log"
-rc=${PIPESTATUS[0]}
+rc=0
+for t in out/*.Tests.dll; do   # one runner each: Mono 6.8 aborts when xunit loads a second one
+  xvfb-run -a -s "-screen 0 480x640x24" mono "$runner" "$t" -noshadow -parallel none | tee -a "$tmp/log"
+  [ "${PIPESTATUS[0]}" = 0 ] || rc=1
+done
 set -e
 awk '/Total: [0-9]+, Errors/ { gsub(",", ""); t += $3; e += $5; f += $7; s += $9 }
      END { printf "%d passed, %d failed, %d skipped\n", t - e - f - s, e + f, s }' "$tmp/log"
