@@ -13,9 +13,9 @@ export MONO_IOMAP=all LD_LIBRARY_PATH="$PWD/out"
 mkdir -p "$HOME" "$MONO_REGISTRY_PATH"
 set +e
 rc=0
-for t in out/*.Tests.dll; do   # one runner each: Mono 6.8 aborts when xunit loads a second one
+for t in out/*.Tests.dll; do   # one runner each: Mono 6.8 aborts on a second test assembly's AppDomain
   xvfb-run -a -s "-screen 0 480x640x24" mono "$runner" "$t" -noshadow -parallel none | tee -a "$tmp/log"
-  [ "${PIPESTATUS[0]}" = 0 ] || rc=1
+  r=${PIPESTATUS[0]}; [ "$r" -eq 0 ] || rc=$r
 done
 set -e
 awk '/Total: [0-9]+, Errors/ { gsub(",", ""); t += $3; e += $5; f += $7; s += $9 }

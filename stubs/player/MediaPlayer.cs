@@ -32,14 +32,14 @@ class MediaPlayer
 	static Stopwatch Clock = new Stopwatch();	// playing time since the song started or resumed
 	static Random Rnd = new Random();
 	static CultureInfo Inv = CultureInfo.InvariantCulture;
+	static TcpListener Listener = new TcpListener(IPAddress.Loopback, 10717);
 
 	static void Main()
 	{
-		TcpListener listener = new TcpListener(IPAddress.Loopback, 10717);
-		listener.Start();
+		Listener.Start();
 		while (true)
 		{
-			TcpClient c = listener.AcceptTcpClient();
+			TcpClient c = Listener.AcceptTcpClient();
 			new Thread(() => Serve(c)) { IsBackground = true }.Start();
 		}
 	}
@@ -129,6 +129,7 @@ class MediaPlayer
 				case "duration":
 					return Duration.ToString(Inv);
 				case "exit":
+					Listener.Stop();
 					Environment.Exit(0);
 					break;
 			}
