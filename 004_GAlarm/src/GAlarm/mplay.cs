@@ -16,7 +16,6 @@ namespace GAlarm
 		private bool IsSending;
 		private bool SuccessfulSend;
 
-		private string FastSendCommand = "";
 		private string SendCommand = "";
 		private string SendRetVal = "";
 #endregion
@@ -25,8 +24,7 @@ namespace GAlarm
 		~mplay()
 		{
 			// Sent from the finalizer's own thread: Mono makes no new thread once it shuts down.
-			this.FastSendCommand = "fast_exit";
-			DoFastSend();
+			DoFastSend("fast_exit");
 		}
 
 
@@ -247,14 +245,14 @@ namespace GAlarm
 
 		private void FastSend(string Command)
 		{
-			// The "fast_" prefix marks commands that get no reply.
-			this.FastSendCommand = "fast_" + Command;
-			Thread FastThread = new Thread(new ThreadStart(this.DoFastSend));
-			FastThread.Start();
+			// The "fast_" prefix marks commands that get no reply. Each thread gets its own command,
+			// so that two quick ones (Shuffle, then PauseSleep) both go out.
+			Thread FastThread = new Thread(new ParameterizedThreadStart(this.DoFastSend));
+			FastThread.Start("fast_" + Command);
 		}
 
 #region Thread_DoFastSend
-		private void DoFastSend()
+		private void DoFastSend(object FastSendCommand)
 		{
 			while (IsSending)
 			{
@@ -267,7 +265,7 @@ namespace GAlarm
 			{
 				try
 				{
-					this.client.Send(FastSendCommand);
+					this.client.Send((string)FastSendCommand);
 				}
 				catch
 				{
