@@ -23,6 +23,7 @@ namespace GAlarm
     public static class Variables
     {
         public static bool Debug = false;
+        public static string CurrentSong = "";
     }
 
     
