@@ -23,7 +23,6 @@ namespace Screen.Tests
 				Assert.Contains(ReadAlarms.SaveMann(key), new[] { 1, 2, 3, 4 });
 
 			string file = ReadAlarms.JD84r();
-			Directory.CreateDirectory(Path.GetDirectoryName(file));
 			Registry.SetValue(Key, "Language", "Klingon");
 			try
 			{

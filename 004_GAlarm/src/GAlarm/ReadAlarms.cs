@@ -16,7 +16,9 @@ namespace GAlarm
 		/// </summary>
 		public static string JD84r()
 		{
-			return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "jd84r");
+			string dir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+			Directory.CreateDirectory(dir);
+			return Path.Combine(dir, "jd84r");
 		}
 
 		/// <summary>
