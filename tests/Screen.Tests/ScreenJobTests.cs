@@ -29,9 +29,13 @@ namespace Screen.Tests
 		static string Reg(string key, string name)
 		{
 			string f = Path.Combine(Environment.GetEnvironmentVariable("HOME"), ".mono/registry/CurrentUser", key.ToLower().Replace('\\', '/'), "values.xml");
-			if (!File.Exists(f)) return "";
-			foreach (System.Xml.Linq.XElement v in System.Xml.Linq.XElement.Load(f).Elements("value"))
-				if ((string)v.Attribute("name") == name) return v.Value;
+			try
+			{
+				foreach (System.Xml.Linq.XElement v in System.Xml.Linq.XElement.Load(f).Elements("value"))
+					if ((string)v.Attribute("name") == name) return v.Value;
+			}
+			catch (IOException) { }
+			catch (System.Xml.XmlException) { }	// not written yet, or being written
 			return "";
 		}
 
@@ -42,7 +46,7 @@ namespace Screen.Tests
 		}
 
 		[Fact]
-		public void AnAlarmRingsUntilTheCloseFileThenItIsRecordedAndTheAlarmsReloaded()
+		public void AnAlarmRingsSnoozesByItselfAndEndsAtTheCloseFileThenItIsRecordedAndTheAlarmsReloaded()
 		{
 			using (RegistryKey k = Registry.CurrentUser.CreateSubKey(GA + @"\9701"))
 			{
@@ -53,6 +57,7 @@ namespace Screen.Tests
 				k.SetValue("Active", "True");
 				k.SetValue("ForceVolume", "True");
 				k.SetValue("Volume", 50);
+				k.SetValue("AutoSnooze", 6);
 				k.SetValue("Playlist", Path.Combine(Out, "emergency.wav") + "|");
 			}
 			using (RegistryKey k = Registry.CurrentUser.CreateSubKey(GA))
@@ -69,6 +74,11 @@ namespace Screen.Tests
 				Assert.True(Until(() => State("wave_volume") == "2576980377", 30));
 				Assert.True(Until(() => Reg(@"ControlPanel\SoundCategories\Ring", "InitVol") == "3", 10));
 				Assert.NotEqual(today, Reg(GA + @"\9701", "LastExecution"));
+
+				// auto-snooze: GAlarmReload sets the wake-up for the end of the snooze, the volumes go back
+				Assert.True(Until(() => Array.Exists(State("notifications").Split('\n'), l => l.Contains("\tsnooze\t")
+					&& Math.Abs((DateTime.Parse(l.Substring(l.LastIndexOf('\t') + 1)) - DateTime.Now).TotalSeconds - 165) < 10), 40));
+				Assert.True(Until(() => State("wave_volume") == "4294967295", 10));
 
 				fake = Start("bash", "-c \"sleep 60; :\" GAlarmScreen.exe");	// stands for a hung screen that ga_clean ends
 				File.WriteAllText(Path.Combine(Out, "close"), "");

@@ -4253,7 +4253,8 @@ namespace GAlarm
 			ProcInfo.Arguments = "snooze " + System.Convert.ToString(Wakeup);
 			// The helper receives "snooze" and the wake-up delay in seconds as arguments.
 			ProcInfo.FileName = "\\Application Data\\syvarel\\G-Alarm\\GAlarmReload.exe";
-			ProcInfo.UseShellExecute = false;
+			// Mono finds the phone path only through the shell.
+			ProcInfo.UseShellExecute = true;
 
 			System.Diagnostics.Process EntryProc = new System.Diagnostics.Process();
 			EntryProc.StartInfo = ProcInfo;
