@@ -2069,7 +2069,10 @@ namespace GAlarm
 
 								if (rect.IntersectsWith(DrawRect))
 								{
+									// a bitmap is drawn only while no HDC is held
+									bGraphics.ReleaseHdc(hdc);
 									((AButton)c).Draw(bGraphics);
+									hdc = bGraphics.GetHdc();
 									((AButton)c).Draw(hdc);
 								}
 							}
@@ -2838,11 +2841,12 @@ namespace GAlarm
 			{
 				using (Graphics gr = Graphics.FromImage((Bitmap)this.LabyrinthTxt))
 				{
-					IntPtr hdc = gr.GetHdc();
 					gr.Clear(Color.Black);
 
 					if (iWallpaper != null)
 						gr.DrawImage(iWallpaper, 0, 0);
+
+					IntPtr hdc = gr.GetHdc();
 
 					IImage b = ASkin.IPNGFromFile((string)TextureImages[CurrentMaze]);
 					b.Draw(hdc, ref rect, null);
