@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using GAlarm;
 using Microsoft.Win32;
 using Xunit;
 
@@ -103,6 +104,31 @@ namespace Screen.Tests
 				{
 					k.DeleteSubKeyTree("9701", false);
 					k.DeleteValue("IDs", false);
+				}
+			}
+		}
+
+		[Fact]
+		public void AnyRegistrationKeyIsRefusedAndTheAlarmDoesNotRing()
+		{
+			string name = Variables.Numbers[17] + Variables.Numbers[4] + Variables.Numbers[6] + Variables.Numbers[10] + Variables.Numbers[4] + Variables.Numbers[24];
+			using (RegistryKey k = Registry.CurrentUser.CreateSubKey(GA + @"\9702"))
+				k.SetValue("Description", "Key test");
+			using (RegistryKey k = Registry.CurrentUser.CreateSubKey(GA))
+				k.SetValue(name, "ABCD-1234-EFGH");
+			File.Delete(ReadAlarms.JD84r());
+			try
+			{
+				Process screen = Start("mono", "\"" + Path.Combine(Out, "GAlarmScreen.exe") + "\" 9702 test");
+				Assert.True(screen.WaitForExit(30000));	// it ends by itself, without a window
+				Assert.False(File.Exists(ReadAlarms.JD84r()));	// and without starting a trial
+			}
+			finally
+			{
+				using (RegistryKey k = Registry.CurrentUser.CreateSubKey(GA))
+				{
+					k.DeleteSubKeyTree("9702", false);
+					k.DeleteValue(name, false);
 				}
 			}
 		}
