@@ -2071,8 +2071,8 @@ namespace GAlarm
 								{
 									// a bitmap is drawn only while no HDC is held
 									bGraphics.ReleaseHdc(hdc);
-									((AButton)c).Draw(bGraphics);
-									hdc = bGraphics.GetHdc();
+									try { ((AButton)c).Draw(bGraphics); }
+									finally { hdc = bGraphics.GetHdc(); }
 									((AButton)c).Draw(hdc);
 								}
 							}
