@@ -22,7 +22,7 @@ namespace MellaFen
         uint Draw(
             IntPtr hdc,
             ref Rectangle dstRect,
-            int[] srcRect);
+            SrcRect srcRect);
         uint PushIntoSink();
         uint GetThumbnail(
             uint thumbWidth,
