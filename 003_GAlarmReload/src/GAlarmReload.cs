@@ -51,6 +51,7 @@ namespace GAlarmReload
 			// rescheduled.
 			RetryCount++;
 			if (RetryCount > 10) {
+				Variables.Thread = false;
 				return;
 			}
 			ArrayList times = new ArrayList();
@@ -59,6 +60,7 @@ namespace GAlarmReload
 			
 			Functions.LoadOptions();
 			ClearHandles();
+			SetAlarms.Clear();
 			DateTime zet = Functions.Now();
 			// Fires ten seconds before the day ends; if that moment has already passed it moves to
 			// tomorrow, so the reload trigger is always in the future.
@@ -69,7 +71,9 @@ namespace GAlarmReload
 			CheckHandle(-1, midnight);
 
 			if (Variables.MidnightWakeUp) {
-				CheckHandle(-4, new DateTime(zet.Year, zet.Month, zet.Day, 23, 59, 45, DateTimeKind.Local));
+				DateTime midnightWake = new DateTime(zet.Year, zet.Month, zet.Day, 23, 59, 45, DateTimeKind.Local);
+				if (midnightWake < zet) {midnightWake = midnightWake.AddDays(1);}
+				CheckHandle(-4, midnightWake);
 			}
 			
 			string list = (string)Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\syvarel\\G-Alarm", "IDs", "");
@@ -142,6 +146,8 @@ namespace GAlarmReload
 						}
 
 						AlDate = new StringBuilder();
+					} else {
+						continue;
 					}
 					
 					if (sActiveAlarm == 0 || sActiveAlarm == 2) {
@@ -501,7 +507,7 @@ namespace GAlarmReload
 				key.Close();
 				
 				RegistryKey key2 = Registry.CurrentUser.OpenSubKey("System\\State\\Shell", true); 
-				key2.CreateSubKey("Alarms");
+				key2.CreateSubKey("Alarms").Close();
 				key2.Close();
 			} catch (Exception) {}
 			
@@ -537,7 +543,7 @@ namespace GAlarmReload
 						}
 					}
 				}
-				// SetAlarms is static and keeps its entries for the life of the process.
+				// SetAlarms keeps the rings of the current reload; each reload starts it empty.
 				SetAlarms.Add(StartTime);
 				
 				ReloadFunctions.UserNotificationTrigger trigger = new ReloadFunctions.UserNotificationTrigger();

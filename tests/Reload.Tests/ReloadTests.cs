@@ -173,6 +173,17 @@ namespace Reload.Tests
         }
 
         [Fact]
+        public void ARetriedReloadKeepsEachRingAtItsTime()
+        {
+            DateTime once = D.AddDays(3).AddHours(6);
+            Alarm(341, 1, "06:00:00", "", once);
+            Alarm(342, 0, "06:00", "MoTuWeThFrSaSu", D);   // no seconds: the reload fails and is retried
+            Set("341,342");
+            Run("");
+            Assert.Equal(new[] { Ring(341, once) }, Notes().Where(n => n.Contains("GAlarmScreen.exe")));
+        }
+
+        [Fact]
         public void SnoozeAddsOnlyItsWakeUp()
         {
             Alarm(331, 1, "06:00:00", "", D.AddDays(3).AddHours(6));
