@@ -193,6 +193,7 @@ namespace ga_clean
                 }
                 bOk = Process32Next(hSnapshot, ByteArray);
             }
+            CloseToolhelp32Snapshot(hSnapshot);
             return (ret);
         }
 
@@ -244,6 +245,7 @@ namespace ga_clean
                 }
                 bOk = Process32Next(hSnapshot, ByteArray);
             }
+            CloseToolhelp32Snapshot(hSnapshot);
             if (ct >= 1)
                 return (true);
             else
