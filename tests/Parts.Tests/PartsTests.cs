@@ -130,12 +130,20 @@ namespace Parts.Tests
                 Assert.Equal(4, weather.DayWeather[0].Morgens.w_FileName);
                 Assert.Equal(0, weather.DayWeather[0].Mittags.w_FileName);
                 Assert.Equal(11, weather.DayWeather[0].Mittags.tx);
-                Assert.Equal(today.AddHours(12), weather.DayWeather[0].Date.Date);
+                Assert.Equal(today, weather.DayWeather[0].Date.Date);
                 Assert.Equal(60, weather.DayWeather[0].Abends.w_FileName);
                 Assert.Equal(-2, weather.DayWeather[0].Morgens.tn);
                 Assert.False(weather.DayWeather[0].Nachts.Valid);
                 Assert.Equal(75, weather.DayWeather[1].Nachts.w_FileName);
                 Assert.Equal(2, weather.ValidDayWeather);
+
+                weather.Write();   // what was read is written back to the same keys
+                AWeather again = new AWeather();
+                Assert.True(again.Read("PartsTest1"));
+                Assert.Equal(-3.5, again.DayWeather[0].tn);
+                Assert.Equal(4, again.DayWeather[0].Morgens.w_FileName);
+                Assert.Equal(11, again.DayWeather[0].Mittags.tx);
+                Assert.Equal(75, again.DayWeather[1].Nachts.w_FileName);
             }
             finally
             {

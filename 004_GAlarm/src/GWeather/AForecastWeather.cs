@@ -133,7 +133,7 @@ namespace GWeather
                 Key = Registry.CurrentUser.OpenSubKey("Software\\syvarel\\G-Weather\\cities\\" + Path.Substring(0, Path.IndexOf(@"\")), true);
                 if (Key != null)
                 {
-                    Key.CreateSubKey(Path.Substring(Path.IndexOf(@"\") + 1));
+                    Key.CreateSubKey(Path.Substring(Path.IndexOf(@"\") + 1)).Close();
                     Key.Flush();
                     Key.Close();
                 }
@@ -224,7 +224,7 @@ namespace GWeather
                 Key = Registry.CurrentUser.OpenSubKey("Software\\syvarel\\G-Weather\\cities\\" + Path.Substring(0, Path.IndexOf(@"\")), true);
                 if (Key != null)
                 {
-                    Key.CreateSubKey(Path.Substring(Path.IndexOf(@"\") + 1));
+                    Key.CreateSubKey(Path.Substring(Path.IndexOf(@"\") + 1)).Close();
                     Key.Flush();
                     Key.Close();
                 }

@@ -225,6 +225,9 @@ namespace GWeather
                             // change, are ignored rather than stored.
                             if (d >= 0 && d <= 4)
                             {
+                                // Each of the day's keys sets the day's date, at midnight, as
+                                // Write names the day's key after it.
+                                DayWeather[d].Date.Date = Date.Date.Date;
                                 // The day's own key, written by ADayWeather.Write at hour 0, holds
                                 // only the daily low and high.
                                 if (SubKeyName.EndsWith("-0-0-0"))
@@ -260,13 +263,6 @@ namespace GWeather
                                     DayWeather[d].Mittags.tx = Convert.ToDouble((String)SubKey.GetValue("tx", "0"), CultureInfo.InvariantCulture);
                                     DayWeather[d].Mittags.tnwc = Convert.ToDouble((String)SubKey.GetValue("tnwc", "-999"), CultureInfo.InvariantCulture);
                                     DayWeather[d].Mittags.txwc = Convert.ToDouble((String)SubKey.GetValue("txwc", "-999"), CultureInfo.InvariantCulture);
-
-                                    // The noon entry sets the day's date, truncated to whole
-                                    // hours. A day without a noon entry keeps the default ADate.
-                                    var newD = new ADate();
-                                    newD.FromString(SubKeyName);
-                                    DayWeather[d].Date.Date = new DateTime(newD.Date.Year, newD.Date.Month, newD.Date.Day, newD.Date.Hour, 0, 0);
-
 
                                     DayWeather[d].Mittags.Valid = true;
                                 }
@@ -310,6 +306,7 @@ namespace GWeather
                 }
                 #endregion
             }
+            Key.Close();
             return true;
         }
 
@@ -328,7 +325,7 @@ namespace GWeather
                 if (Key == null)
                 {
                     Key = Registry.CurrentUser.OpenSubKey("Software", true);
-                    Key.CreateSubKey("syvarel");
+                    Key.CreateSubKey("syvarel").Close();
                     Key.Flush();
                 }
                 Key.Close();
@@ -337,23 +334,24 @@ namespace GWeather
                 if (Key == null)
                 {
                     Key = Registry.CurrentUser.OpenSubKey("Software\\syvarel", true);
-                    Key.CreateSubKey("G-Weather");
+                    Key.CreateSubKey("G-Weather").Close();
                     Key.Flush();
                     Key.Close();
                     Key = Registry.CurrentUser.OpenSubKey("Software\\syvarel\\G-Weather", true);
                 }
+                Key.Close();
 
                 Key = Registry.CurrentUser.OpenSubKey("Software\\syvarel\\G-Weather\\cities", true);
                 if (Key == null)
                 {
                     Key = Registry.CurrentUser.OpenSubKey("Software\\syvarel\\G-Weather", true);
-                    Key.CreateSubKey("cities");
+                    Key.CreateSubKey("cities").Close();
                     Key.Flush();
                     Key.Close();
                     Key = Registry.CurrentUser.OpenSubKey("Software\\syvarel\\G-Weather\\cities", true);
                 }
 
-                Key.CreateSubKey(city_code);
+                Key.CreateSubKey(city_code).Close();
                 Key.Flush();
                 Key.Close();
                 Key = Registry.CurrentUser.OpenSubKey("Software\\syvarel\\G-Weather\\cities\\" + city_code, true);
@@ -380,7 +378,7 @@ namespace GWeather
                 if (Key == null)
                 {
                     Key = Registry.CurrentUser.OpenSubKey("Software", true);
-                    Key.CreateSubKey("syvarel");
+                    Key.CreateSubKey("syvarel").Close();
                     Key.Flush();
                 }
                 Key.Close();
@@ -389,23 +387,24 @@ namespace GWeather
                 if (Key == null)
                 {
                     Key = Registry.CurrentUser.OpenSubKey("Software\\syvarel", true);
-                    Key.CreateSubKey("G-Weather");
+                    Key.CreateSubKey("G-Weather").Close();
                     Key.Flush();
                     Key.Close();
                     Key = Registry.CurrentUser.OpenSubKey("Software\\syvarel\\G-Weather", true);
                 }
+                Key.Close();
 
                 Key = Registry.CurrentUser.OpenSubKey("Software\\syvarel\\G-Weather\\cities", true);
                 if (Key == null)
                 {
                     Key = Registry.CurrentUser.OpenSubKey("Software\\syvarel\\G-Weather", true);
-                    Key.CreateSubKey("cities");
+                    Key.CreateSubKey("cities").Close();
                     Key.Flush();
                     Key.Close();
                     Key = Registry.CurrentUser.OpenSubKey("Software\\syvarel\\G-Weather\\cities", true);
                 }
 
-                Key.CreateSubKey(city_code);
+                Key.CreateSubKey(city_code).Close();
                 Key.Flush();
                 Key.Close();
                 Key = Registry.CurrentUser.OpenSubKey("Software\\syvarel\\G-Weather\\cities\\" + city_code, true);
@@ -431,7 +430,7 @@ namespace GWeather
                 if (Key == null)
                 {
                     Key = Registry.CurrentUser.OpenSubKey("Software", true);
-                    Key.CreateSubKey("syvarel");
+                    Key.CreateSubKey("syvarel").Close();
                     Key.Flush();
                 }
                 Key.Close();
@@ -440,23 +439,24 @@ namespace GWeather
                 if (Key == null)
                 {
                     Key = Registry.CurrentUser.OpenSubKey("Software\\syvarel", true);
-                    Key.CreateSubKey("G-Weather");
+                    Key.CreateSubKey("G-Weather").Close();
                     Key.Flush();
                     Key.Close();
                     Key = Registry.CurrentUser.OpenSubKey("Software\\syvarel\\G-Weather", true);
                 }
+                Key.Close();
 
                 Key = Registry.CurrentUser.OpenSubKey("Software\\syvarel\\G-Weather\\cities", true);
                 if (Key == null)
                 {
                     Key = Registry.CurrentUser.OpenSubKey("Software\\syvarel\\G-Weather", true);
-                    Key.CreateSubKey("cities");
+                    Key.CreateSubKey("cities").Close();
                     Key.Flush();
                     Key.Close();
                     Key = Registry.CurrentUser.OpenSubKey("Software\\syvarel\\G-Weather\\cities", true);
                 }
 
-                Key.CreateSubKey(city_code);
+                Key.CreateSubKey(city_code).Close();
                 Key.Flush();
                 Key.Close();
                 Key = Registry.CurrentUser.OpenSubKey("Software\\syvarel\\G-Weather\\cities\\" + city_code, true);
