@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using GAlarm;
@@ -181,6 +183,83 @@ namespace Sound.Tests
         }
 
         [Fact]
+        public void MplayConnectsAgainAfterThePlayerRestarts()
+        {
+            mplay m = new mplay();
+            Process player = StartPlayer();
+            try
+            {
+                m.AddSong(Wav("one", 5));
+                m.Next();
+                Assert.Equal("one", Shown(m));
+            }
+            finally
+            {
+                Stop(player);
+            }
+            player = StartPlayer();
+            try
+            {
+                m.AddSong(Wav("two", 5));
+                m.Next();
+                Assert.Equal("two", Shown(m));
+            }
+            finally
+            {
+                Stop(player);
+            }
+        }
+
+        [Fact]
+        public void MplayDoesNotTakeALateReplyForTheNextOne()
+        {
+            // A slow player: it answers each line with how many it has been sent, the first after 3 s.
+            TcpListener slow = new TcpListener(IPAddress.Loopback, 10717);
+            slow.Start();
+            int asked = 0;
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        Socket c = slow.AcceptSocket();
+                        new Thread(() =>
+                        {
+                            try
+                            {
+                                StreamReader r = new StreamReader(new NetworkStream(c));
+                                while (r.ReadLine() != null)
+                                {
+                                    int n = Interlocked.Increment(ref asked);
+                                    if (n == 1)
+                                        Thread.Sleep(3000);
+                                    c.Send(Encoding.UTF8.GetBytes(n + "\n"));
+                                }
+                            }
+                            catch (Exception)
+                            {
+                            }
+                        }) { IsBackground = true }.Start();
+                    }
+                }
+                catch (SocketException)
+                {
+                }
+            }) { IsBackground = true }.Start();
+            try
+            {
+                mplay m = new mplay();
+                Assert.Equal(0, m.Volume);      // no answer within 2.5 s
+                Assert.Equal(2, m.Volume);
+            }
+            finally
+            {
+                slow.Stop();
+            }
+        }
+
+        [Fact]
         public void SoundPlayerPlaysInOrderAndShuffledWithPreviousPauseAndVolume()
         {
             SoundPlayer sp = new SoundPlayer();
@@ -240,5 +319,6 @@ namespace Sound.Tests
             Assert.Equal("second", Variables.CurrentSong);
             sp.Dispose();
         }
+
     }
 }

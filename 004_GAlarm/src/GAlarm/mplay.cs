@@ -30,7 +30,10 @@ namespace GAlarm
 
 		public void Dispose()
 		{
-			FastSend("exit");
+			// Sent before the connection is closed; the finalizer has nothing left to send.
+			DoFastSend("fast_exit");
+			if (this.client != null) this.client.Socket.Close();
+			GC.SuppressFinalize(this);
 		}
 
 
@@ -300,7 +303,8 @@ namespace GAlarm
 				this.SendThread.Start();
 
 				int StartTime = System.Environment.TickCount;
-				// Waits at most 2500 ms for the worker; past that the worker is aborted and the
+				// Waits at most 2500 ms for the worker; past that the worker is aborted, the
+				// connection closed so that a late reply is not read as the next command's, and the
 				// call reports failure with an empty reply.
 				while (this.IsSending && System.Environment.TickCount - StartTime < 2500)
 				{
@@ -313,6 +317,7 @@ namespace GAlarm
 
 					this.SendThread.Abort();
 					this.SendThread = null;
+					if (this.client != null) this.client.Socket.Close();
 					this.SuccessfulSend = false;
 					this.IsSending = false;
 					this.SendRetVal = "";
@@ -333,14 +338,17 @@ namespace GAlarm
 			int Tries = 0;
 			bool Successful = false;
 
-			// Connect if no connection available
-			if (this.client == null)
+			// Connect if no connection available: none yet, or the player broke or closed it (with
+			// no command pending, a connection turns readable when the player closes it)
+			if (this.client == null || ! this.client.Socket.Connected || this.client.Socket.Poll(0, SelectMode.SelectRead))
 			{
-				// Connects only when no client exists yet, to the player on loopback port 10717,
-				// with the same retry pacing.
-				Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+				// Connects to the player on loopback port 10717, with the same retry pacing; the
+				// broken connection is closed first.
+				if (this.client != null) this.client.Socket.Close();
 				while (Tries < MaxTries && ! Successful)
 				{
+					// Each attempt has its own socket, closed when the attempt fails.
+					Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 					try
 					{
 						// Connect
@@ -351,6 +359,7 @@ namespace GAlarm
 					}
 					catch
 					{
+						socket.Close();
 						Thread.Sleep(1000);
 						Tries++;
 						Successful = false;
