@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -320,5 +321,26 @@ namespace Sound.Tests
             sp.Dispose();
         }
 
+        [Fact]
+        public void SoundPlayerPrevSongStopsAtTheFirstSongWhenItsFileIsGone()
+        {
+            // As on a phone without Media Player: the phone's own sound calls play.
+            SoundPlayer sp = new SoundPlayer();
+            FieldInfo wmp = typeof(SoundPlayer).GetField("wmp", BindingFlags.NonPublic | BindingFlags.Instance);
+            ((IDisposable)wmp.GetValue(sp)).Dispose();
+            wmp.SetValue(sp, null);
+            typeof(SoundPlayer).GetField("snd", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(sp, new SNDPlayer());
+            sp.IsWMP = false;
+            string first = Wav("first", 5);
+            sp.AddSong(first);
+            sp.AddSong(Wav("second", 5));
+            sp.NextSong();
+            Assert.Equal("first", Variables.CurrentSong);
+            File.Delete(first);
+            sp.PrevSong();
+            sp.NextSong();
+            Assert.Equal("second", Variables.CurrentSong);
+            sp.Dispose();
+        }
     }
 }

@@ -262,7 +262,8 @@ namespace GAlarm
             catch
             {
                 // An index past the end of the history, for example when nothing has been played
-                // yet, falls through to NextSong.
+                // yet, falls through to NextSong from the end of the history.
+                CurPrevIndex = PlayedIndex.Count - 1;
                 NextSong();
                 return;
             }
@@ -271,8 +272,9 @@ namespace GAlarm
             {
                 if (Play(EnqFileName)==false)
                 {
-                    // A song that fails to play is skipped by stepping further back.
-                    PrevSong();
+                    // A song that fails to play is skipped by stepping further back, down to the
+                    // first song of the history.
+                    if (CurPrevIndex > 0) PrevSong();
                     return;
                 }
                 Functions.DisplayTrack(EnqFileName);
