@@ -63,9 +63,8 @@ namespace GAlarm
         // number of seconds between when a song completes and the event fires
         public int SleepTick
         {
-            // The getter returns milliseconds but the setter takes seconds, so setting 3 reads
-            // back as 3000.
-            get { return tmrPause.Interval; }
+            // Seconds both ways; the timer keeps milliseconds.
+            get { return tmrPause.Interval / 1000; }
             set
             {
                 // Zero or negative seconds clamp to a 1000 ms interval.
