@@ -48,10 +48,10 @@ namespace GAlarm
             CheckSong.Tick += new EventHandler(CheckSong_Tick);
         }
 
-        // Seconds in, milliseconds out, at least 1000, as in WMPlayer
+        // Seconds both ways, at least 1, as in WMPlayer; the timer keeps milliseconds
         public int SleepTick
         {
-            get { return tmrPause.Interval; }
+            get { return tmrPause.Interval / 1000; }
             set { tmrPause.Interval = Math.Max(value * 1000, 1000); }
         }
 
