@@ -133,4 +133,16 @@ public class PopupTests
         Assert.Equal("Alarm", a.Description);
         Remove(9103);
     }
+
+    [Fact]
+    public void CronGivesFalseForADayThatNoListedMonthHasAndReadsLeadingZeros()
+    {
+        DateTime next = DateTime.MinValue;
+        Assert.False(Cron.NextExecution("0 7 30 2 *", DateTime.Now, ref next));
+        Assert.False(Cron.NextExecution("0 7 31 4,6 *", DateTime.Now, ref next));
+        Assert.True(Cron.NextExecution("0 7 29 2 *", DateTime.Now, ref next));
+        Assert.Equal(new DateTime(next.Year, 2, 29, 7, 0, 0), next);
+        Assert.True(Cron.NextExecution("00 07 01 * *", DateTime.Now, ref next));
+        Assert.Equal(new DateTime(next.Year, next.Month, 1, 7, 0, 0), next);
+    }
 }

@@ -58,7 +58,7 @@ namespace GAlarm
 					}
 					else
 					{
-						resp = resp + h + ",";
+						resp = resp + Convert.ToInt32(h).ToString() + ",";
 					}
 					res = res + resp;
 				}
@@ -70,7 +70,7 @@ namespace GAlarm
 
 		/// <summary>
 		/// Searches forward in whole minutes, recursing into the next month, day, hour or minute
-		/// until all fields match; false when the expression is malformed.
+		/// until all fields match; false when the expression is malformed or names no day that occurs.
 		/// </summary>
 		public static bool NextExecution(string T, DateTime Now, ref DateTime Next)
 		{
@@ -100,13 +100,20 @@ namespace GAlarm
 			// value containing the digit 7.
 			string strDD = ConvertValue(predv[4].Replace("*", "0-6")).Replace("7", "0");
 			if (strMM == "" || strHH == "" || strD == "" || strM == "" || strDD == "") return false;
+			// A day that none of the listed months has, such as 30 February, is never reached.
+			bool occurs = false;
+			foreach (string m in strM.Split(','))
+				foreach (string d in strD.Split(','))
+					if (Convert.ToInt32(m) >= 1 && Convert.ToInt32(m) <= 12 && Convert.ToInt32(d) >= 1
+						&& Convert.ToInt32(d) <= DateTime.DaysInMonth(2000, Convert.ToInt32(m))) occurs = true;
+			if (!occurs) return false;
 
 			//mesec
 			bool istar = false;
 			foreach (string ot in strM.Split(','))
 			{
-				// Matches compare strings, so entries like "05" never match Now.Month and leading
-				// zeros must not be used.
+				// Matches compare strings; ConvertValue has written every entry without leading
+				// zeros, so "05" matches May.
 				if (ot == Now.Month.ToString())
 				{
 					istar = true;
