@@ -1,5 +1,7 @@
 using System;
 using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Windows.Forms;
 using MellaFen;
 using Xunit;
@@ -136,5 +138,54 @@ public class MellaFenTests
         t.Focused = false;
         Assert.Equal(1, got);
         Assert.Equal(1, lost);
+    }
+
+    // A PNG strip of equal frames, one colour each, loaded as the skins load theirs.
+    static IImage Strip(string name, int width, int height, params Color[] frames)
+    {
+        string file = Path.Combine(Path.GetTempPath(), name + ".png");
+        using (Bitmap b = new Bitmap(width, height))
+        using (Graphics g = Graphics.FromImage(b))
+        {
+            for (int i = 0; i < frames.Length; i++)
+                using (SolidBrush br = new SolidBrush(frames[i]))
+                    g.FillRectangle(br, i * width / frames.Length, 0, width / frames.Length, height);
+            b.Save(file, ImageFormat.Png);
+        }
+        return ASkin.PNGFromFile(file);
+    }
+
+    // Draws the button once and gives the colour near its right edge.
+    static int Shown(AButton b)
+    {
+        using (Bitmap bmp = new Bitmap(b.Width, b.Height))
+        using (Graphics g = Graphics.FromImage(bmp))
+        {
+            b.Draw(g, IntPtr.Zero, 0);
+            return bmp.GetPixel(b.Width - 6, b.Height / 2).ToArgb();
+        }
+    }
+
+    [Fact]
+    public void AnimatedButtonShowsEachFrameWhateverItsImageHeightAndItsPressedImage()
+    {
+        // Images half and one and a half times the button's height; the pressed one is a strip of
+        // two frames as high as the button.
+        foreach (double r in new[] { 0.5, 1.5 })
+        {
+            AButton b = new AButton();
+            b.Owner = owner;
+            b.Rectangle = new Rectangle(0, 0, 40, 20);
+            int w = (int)(b.Width * r), h = (int)(b.Height * r);
+            b.Image = Strip("strip" + r, 3 * w, h, Color.Red, Color.Lime, Color.Blue);
+            b.Image_p = Strip("strip_p" + r, 2 * b.Width, b.Height, Color.Yellow, Color.Cyan);
+            b.FrameTime = b.FrameTime_p = 0;
+            using (Bitmap wallpaper = new Bitmap(b.Width, b.Height))
+                b.Cache(wallpaper);
+            Assert.Equal(new[] { Color.Red.ToArgb(), Color.Lime.ToArgb(), Color.Blue.ToArgb(), Color.Red.ToArgb() },
+                new[] { Shown(b), Shown(b), Shown(b), Shown(b) });
+            b.Pressed = true;
+            Assert.Equal(new[] { Color.Yellow.ToArgb(), Color.Cyan.ToArgb() }, new[] { Shown(b), Shown(b) });
+        }
     }
 }

@@ -19,6 +19,7 @@ namespace MellaFen
         private int FramesCounter = 0;
         private int FramesCounter_p = 0;
         private int FrameWidth = 0;
+        private int FrameWidth_p = 0;
         private int LastTick = 0;
         public bool Animated = true;
         private int Frames = 1;
@@ -95,15 +96,15 @@ namespace MellaFen
                 Image_p.GetImageInfo(out inf_p);
                 Ratio_p = (double)inf_p.Height / (double)Height;
                 // width
-                if (inf_p.Width > Width * Ratio && Animated)
+                if (inf_p.Width > Width * Ratio_p && Animated)
                 {
                     Frames_p = (int)((double)inf_p.Width / (double)(Width * Ratio_p) + 0.5);
-                    FrameWidth = (int)((double)Width * Ratio_p + 0.5);
+                    FrameWidth_p = (int)((double)Width * Ratio_p + 0.5);
                 }
                 else
                 {
                     Frames_p = 1;
-                    FrameWidth = (int)inf_p.Width;
+                    FrameWidth_p = (int)inf_p.Width;
                 }
             }
             
@@ -144,10 +145,10 @@ namespace MellaFen
                     {
                         // Copies the background under the button into every frame slot, so
                         // transparent parts of each frame show it. Slot x is
-                        // i*FrameWidth/round(Ratio): 0, 80, 160 in the example.
+                        // i*FrameWidth/Ratio: 0, 80, 160 in the example.
                         for (int i = 0; i < Frames; i++)
                         {
-                            gr.DrawImage(Wallpaper, new System.Drawing.Rectangle(i * FrameWidth / (int)((double)Ratio + 0.5), 0, FrameWidth / (int)((double)Ratio + 0.5), Height),
+                            gr.DrawImage(Wallpaper, new System.Drawing.Rectangle((int)(i * FrameWidth / Ratio + 0.5), 0, (int)(FrameWidth / Ratio + 0.5), Height),
                                 Rectangle, System.Drawing.GraphicsUnit.Pixel);
                         }
                         // IImage draws through an HDC, which must be released before the Graphics
@@ -167,7 +168,7 @@ namespace MellaFen
                         {
                             for (int i = 0; i < Frames_p; i++)
                             {
-                                gr.DrawImage(Wallpaper, new System.Drawing.Rectangle(i * FrameWidth / (int)((double)Ratio_p + 0.5), 0, FrameWidth / (int)((double)Ratio_p + 0.5), Height),
+                                gr.DrawImage(Wallpaper, new System.Drawing.Rectangle((int)(i * FrameWidth_p / Ratio_p + 0.5), 0, (int)(FrameWidth_p / Ratio_p + 0.5), Height),
                                     Rectangle, System.Drawing.GraphicsUnit.Pixel);
                             }
                             IntPtr hdc = gr.GetHdc();
@@ -226,7 +227,7 @@ namespace MellaFen
                 if (Animated)
                 {
                     // Source slice of the current frame inside the cached strip.
-                    System.Drawing.Rectangle rect2 = new System.Drawing.Rectangle(FramesCounter * FrameWidth / (int)Ratio, 0, FrameWidth / (int)Ratio, CachedBmp.Height);
+                    System.Drawing.Rectangle rect2 = new System.Drawing.Rectangle((int)(FramesCounter * FrameWidth / Ratio + 0.5), 0, (int)(FrameWidth / Ratio + 0.5), CachedBmp.Height);
                     myBackBufferGraphics.DrawImage(CachedBmp,
                                     new System.Drawing.Rectangle(Left, Top + MouseMoveTop, Width, Height), rect2, System.Drawing.GraphicsUnit.Pixel);
 
@@ -251,7 +252,7 @@ namespace MellaFen
             {
                 if (Animated)
                 {
-                    System.Drawing.Rectangle rect2 = new System.Drawing.Rectangle(FramesCounter_p * FrameWidth / (int)Ratio_p, 0, FrameWidth / (int)Ratio_p, CachedBmp_p.Height);
+                    System.Drawing.Rectangle rect2 = new System.Drawing.Rectangle((int)(FramesCounter_p * FrameWidth_p / Ratio_p + 0.5), 0, (int)(FrameWidth_p / Ratio_p + 0.5), CachedBmp_p.Height);
                     myBackBufferGraphics.DrawImage(CachedBmp_p,
                                     new System.Drawing.Rectangle(Left, Top + MouseMoveTop, Width, Height), rect2, System.Drawing.GraphicsUnit.Pixel);
 
