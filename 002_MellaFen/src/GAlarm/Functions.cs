@@ -114,11 +114,12 @@ namespace GAlarm
         public static bool GetReg(string val, bool value)
         {
             string HKCUpath = @"HKEY_CURRENT_USER\Software\syvarel\G-Alarm";
-            // A missing or unparsable value gives back the caller's default.
+            // A missing or unparsable value, or a missing key (null), gives back the caller's
+            // default.
             string s = (string)Registry.GetValue(HKCUpath, val, Convert.ToString(value));
             try
             {
-                return Convert.ToBoolean(s);
+                return bool.Parse(s);
             }
             catch { return value; }
         }
@@ -128,7 +129,7 @@ namespace GAlarm
             string s = (string)Registry.GetValue(HKCUpath, val, Convert.ToString(value));
             try
             {
-                return Convert.ToDouble(s);
+                return double.Parse(s);
             }
             catch { return value; }
         }
