@@ -84,6 +84,8 @@ namespace MellaFen
 			byte[] bytes = buffer.GetBuffer();
 			uint count = (uint)buffer.Length;
 			IImage l;
+			// The image reads the bytes where they lie until it has been drawn, so they stay pinned.
+			GCHandle pin = GCHandle.Alloc(bytes, GCHandleType.Pinned);
 			factory.CreateImageFromBuffer(bytes, count, BufferDisposalFlag.BufferDisposalFlagNone, out l);
 			using (Graphics lg = Graphics.FromImage(bmp))
 			{
@@ -93,6 +95,7 @@ namespace MellaFen
 				l.Draw(hdc, ref dstRect, null);
 				lg.ReleaseHdc(hdc);
 			}
+			pin.Free();
 			return bmp;
 		}
 
@@ -105,9 +108,11 @@ namespace MellaFen
                 byte[] bytes = buffer.GetBuffer();
                 uint count = (uint)buffer.Length;
                 IImage l;
+				// The image reads the bytes where they lie whenever it is drawn, so they stay pinned
+				// for as long as it may live.
+				GCHandle.Alloc(bytes, GCHandleType.Pinned);
 				factory.CreateImageFromBuffer(bytes, count, BufferDisposalFlag.BufferDisposalFlagNone, out l);
-				// The buffer is closed right after CreateImageFromBuffer even though no-disposal
-				// is passed.
+				// The stream is closed right after CreateImageFromBuffer; the pinned bytes stay.
 				buffer.Close();
 				return l;
 			}
