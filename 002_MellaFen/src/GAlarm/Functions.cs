@@ -161,33 +161,34 @@ namespace GAlarm
             if (System.IO.File.Exists(StartupPath + @"\skins\" +
                 Variables.Skin + @"\settings.xml"))
             {
-                System.IO.StreamReader objReader = new System.IO.StreamReader(
+                using (System.IO.StreamReader objReader = new System.IO.StreamReader(
                     Functions.StartupPath + @"\skins\" + Variables.Skin +
                     @"\settings.xml",
-                    System.Text.Encoding.Default);
-                string sLine = "";
-                while ((sLine = objReader.ReadLine()) != null)
+                    System.Text.Encoding.Default))
                 {
-                    if (sLine.Length > 0)
+                    string sLine = "";
+                    while ((sLine = objReader.ReadLine()) != null)
                     {
-                        // Matches any line that contains the tag name. The checks run in order, so
-                        // only the first matching channel is read from a line.
-                        if (!sLine.Replace("ForegroundRed", "").Equals(sLine))
+                        if (sLine.Length > 0)
                         {
-                            rf = Convert.ToInt32(Functions.GetXMLValue(sLine, "ForegroundRed"));
+                            // Matches any line that contains the tag name. The checks run in
+                            // order, so only the first matching channel is read from a line.
+                            if (!sLine.Replace("ForegroundRed", "").Equals(sLine))
+                            {
+                                rf = Convert.ToInt32(Functions.GetXMLValue(sLine, "ForegroundRed"));
+                            }
+                            else if (!sLine.Replace("ForegroundGreen", "").Equals(sLine))
+                            {
+                                gf = Convert.ToInt32(Functions.GetXMLValue(sLine, "ForegroundGreen"));
+                            }
+                            else if (!sLine.Replace("ForegroundBlue", "").Equals(sLine))
+                            {
+                                bf = Convert.ToInt32(Functions.GetXMLValue(sLine, "ForegroundBlue"));
+                            }
                         }
-                        else if (!sLine.Replace("ForegroundGreen", "").Equals(sLine))
-                        {
-                            gf = Convert.ToInt32(Functions.GetXMLValue(sLine, "ForegroundGreen"));
-                        }
-                        else if (!sLine.Replace("ForegroundBlue", "").Equals(sLine))
-                        {
-                            bf = Convert.ToInt32(Functions.GetXMLValue(sLine, "ForegroundBlue"));
-                        }
-                    }
 
+                    }
                 }
-                objReader.Close();
             }
             Variables.FGColor = Color.FromArgb(rf, gf, bf);
         }
@@ -256,6 +257,7 @@ namespace GAlarm
                 }
             }
             catch { return a; }
+            k.Close();
             
             a.ID = Id;
             a.StartTime = GetAlReg(Id, "StartTime", a.StartTime);
