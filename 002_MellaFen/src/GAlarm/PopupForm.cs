@@ -50,7 +50,7 @@ namespace GAlarm
 
         /// <summary>
         /// Holds the control that got the last mouse-down, so that a mouse-up only fires on that
-        /// same control. It is never cleared, so it keeps the last pressed control.
+        /// same control. A mouse-down on no control clears it.
         /// </summary>
         MellaFen.AControl MouseDownCtrl;
 
@@ -267,6 +267,7 @@ namespace GAlarm
                 e.Y - MellaFen.AScale.Scale(3),MellaFen.AScale.Scale(12),
                 MellaFen.AScale.Scale(12));
 
+            MouseDownCtrl = null;
             foreach (MellaFen.AControl item in CurSubpage.Sticky)
             {
                 if (item.Visible && !item.Disabled && rect.IntersectsWith(item.Rectangle))
