@@ -78,7 +78,8 @@ namespace MellaFen
 
         /// <summary>
         /// The flag is cleared before Abort so that a thread between checks still exits.
-        /// VibrateStop runs afterwards so an abort in mid-pulse does not leave the output on.
+        /// VibrateStop runs once the thread has ended (an abort waits for a native call to
+        /// return), so an abort in mid-pulse does not leave the output on.
         /// </summary>
         public static void VibratePatternStop()
         {
@@ -86,6 +87,7 @@ namespace MellaFen
             {
                 TimerVibrate = false;
                 PatternThread.Abort();
+                PatternThread.Join();
                 PatternThread = null;
             }
             VibrateStop();
