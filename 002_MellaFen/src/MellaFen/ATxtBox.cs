@@ -125,7 +125,9 @@ namespace MellaFen
 
 				// The font is refitted on every set to the area Draw uses: the width less 4 and
 				// the height less 12.
+				Font old = fnt;
 				fnt = MellaFenFunctions.GetFontSize(new System.Drawing.Size(this.Rectangle.Width-AScale.Scale(4),this.Rectangle.Height-AScale.Scale(12)),this.text,origFnt,Owner);
+				if (old != origFnt) old.Dispose();
 
 				Rectangle rectangle;
 				rectangle = new Rectangle(this.Rectangle.Left,this.Rectangle.Top,this.Rectangle.Width,this.Rectangle.Height);

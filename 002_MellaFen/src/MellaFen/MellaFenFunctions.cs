@@ -61,7 +61,9 @@ namespace MellaFen
                 int rh = lblSize.Height*2;
                 while (rh > lblSize.Height && fsize > 4)
                 {
+                    System.Drawing.Font tooBig = retFont;
                     retFont = new System.Drawing.Font(retFont.Name, fsize, retFont.Style);
+                    if (tooBig != font) tooBig.Dispose();
                     rh = MellaFenFunctions.GetTextHeight(frm.CreateGraphics(), lblText, retFont, lblSize.Width);
                     if (rh > lblSize.Height) fsize--;
                 }
