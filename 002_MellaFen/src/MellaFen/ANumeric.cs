@@ -408,11 +408,16 @@ namespace MellaFen
 			sformat.Alignment = StringAlignment.Center;
 			sformat.LineAlignment = StringAlignment.Center;
 			if (!focused)
-				myBackBufferGraphics.FillRectangle(new SolidBrush(this.BackgroundColor),textRect);
+				using (SolidBrush brush = new SolidBrush(this.BackgroundColor))
+					myBackBufferGraphics.FillRectangle(brush,textRect);
 			else
-				myBackBufferGraphics.FillRectangle(new SolidBrush(this.FocusedColor),textRect);
-			myBackBufferGraphics.DrawString(this.text,fnt,new SolidBrush(this.ForegroundColor),txtRect,sformat);
-			myBackBufferGraphics.DrawRectangle(new Pen(this.ForegroundColor),textRect);
+				using (SolidBrush brush = new SolidBrush(this.FocusedColor))
+					myBackBufferGraphics.FillRectangle(brush,textRect);
+			using (SolidBrush brush = new SolidBrush(this.ForegroundColor))
+				myBackBufferGraphics.DrawString(this.text,fnt,brush,txtRect,sformat);
+			using (Pen pen = new Pen(this.ForegroundColor))
+				myBackBufferGraphics.DrawRectangle(pen,textRect);
+			sformat.Dispose();
 		}
 	}
 }

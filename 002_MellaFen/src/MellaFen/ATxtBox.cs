@@ -162,21 +162,27 @@ namespace MellaFen
 												this.Rectangle.Height - AScale.Scale(8));
 			
 			if (focused)
-				myBackBufferGraphics.FillRectangle(new SolidBrush(this.FocusedColor),textBox);
+				using (SolidBrush brush = new SolidBrush(this.FocusedColor))
+					myBackBufferGraphics.FillRectangle(brush,textBox);
 			else
-				myBackBufferGraphics.FillRectangle(new SolidBrush(this.BackgroundColor),textBox);
+				using (SolidBrush brush = new SolidBrush(this.BackgroundColor))
+					myBackBufferGraphics.FillRectangle(brush,textBox);
 			// A PasswortChar of only whitespace counts as none. Otherwise the whole string repeats
 			// once per character, so "ab" over 3 characters draws 6.
 			if (PasswortChar.Trim().Length < 1)
-				myBackBufferGraphics.DrawString(this.text,fnt,new SolidBrush(this.ForegroundColor),textRect,sformat);
+				using (SolidBrush brush = new SolidBrush(this.ForegroundColor))
+					myBackBufferGraphics.DrawString(this.text,fnt,brush,textRect,sformat);
 			else
 			{
 				string passwort = "";
 				for (int i = 0 ; i < text.Length ; i++)
 					passwort += PasswortChar;
-				myBackBufferGraphics.DrawString(passwort,fnt,new SolidBrush(this.ForegroundColor),textRect,sformat);
+				using (SolidBrush brush = new SolidBrush(this.ForegroundColor))
+					myBackBufferGraphics.DrawString(passwort,fnt,brush,textRect,sformat);
 			}
-			myBackBufferGraphics.DrawRectangle(new Pen(ForegroundColor),textBox);
+			using (Pen pen = new Pen(ForegroundColor))
+				myBackBufferGraphics.DrawRectangle(pen,textBox);
+			sformat.Dispose();
 		}
 
 		/// <summary>
