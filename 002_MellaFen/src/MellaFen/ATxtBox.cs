@@ -125,7 +125,9 @@ namespace MellaFen
 
 				// The font is refitted on every set to the area Draw uses: the width less 4 and
 				// the height less 12.
+				Font old = fnt;
 				fnt = MellaFenFunctions.GetFontSize(new System.Drawing.Size(this.Rectangle.Width-AScale.Scale(4),this.Rectangle.Height-AScale.Scale(12)),this.text,origFnt,Owner);
+				if (old != origFnt) old.Dispose();
 
 				Rectangle rectangle;
 				rectangle = new Rectangle(this.Rectangle.Left,this.Rectangle.Top,this.Rectangle.Width,this.Rectangle.Height);
@@ -160,21 +162,27 @@ namespace MellaFen
 												this.Rectangle.Height - AScale.Scale(8));
 			
 			if (focused)
-				myBackBufferGraphics.FillRectangle(new SolidBrush(this.FocusedColor),textBox);
+				using (SolidBrush brush = new SolidBrush(this.FocusedColor))
+					myBackBufferGraphics.FillRectangle(brush,textBox);
 			else
-				myBackBufferGraphics.FillRectangle(new SolidBrush(this.BackgroundColor),textBox);
+				using (SolidBrush brush = new SolidBrush(this.BackgroundColor))
+					myBackBufferGraphics.FillRectangle(brush,textBox);
 			// A PasswortChar of only whitespace counts as none. Otherwise the whole string repeats
 			// once per character, so "ab" over 3 characters draws 6.
 			if (PasswortChar.Trim().Length < 1)
-				myBackBufferGraphics.DrawString(this.text,fnt,new SolidBrush(this.ForegroundColor),textRect,sformat);
+				using (SolidBrush brush = new SolidBrush(this.ForegroundColor))
+					myBackBufferGraphics.DrawString(this.text,fnt,brush,textRect,sformat);
 			else
 			{
 				string passwort = "";
 				for (int i = 0 ; i < text.Length ; i++)
 					passwort += PasswortChar;
-				myBackBufferGraphics.DrawString(passwort,fnt,new SolidBrush(this.ForegroundColor),textRect,sformat);
+				using (SolidBrush brush = new SolidBrush(this.ForegroundColor))
+					myBackBufferGraphics.DrawString(passwort,fnt,brush,textRect,sformat);
 			}
-			myBackBufferGraphics.DrawRectangle(new Pen(ForegroundColor),textBox);
+			using (Pen pen = new Pen(ForegroundColor))
+				myBackBufferGraphics.DrawRectangle(pen,textBox);
+			sformat.Dispose();
 		}
 
 		/// <summary>
