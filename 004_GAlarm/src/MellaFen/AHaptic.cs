@@ -92,7 +92,8 @@ namespace MellaFen
 
 		/// <summary>
 		/// Turns the motor off and clears PatternActive even when no thread was running, since
-		/// Abort can land while the motor is on.
+		/// Abort can land while the motor is on. The motor is turned off once the thread has
+		/// ended, as an abort waits for a native call to return.
 		/// </summary>
 		public static void VibratePatternStop()
 		{
@@ -100,6 +101,7 @@ namespace MellaFen
 			{
 				TimerVibrate = false;
 				PatternThread.Abort();
+				PatternThread.Join();
 				PatternThread = null;
 			}
 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Drawing;
 using System.Reflection;
+using System.Runtime.InteropServices;
 
 namespace MellaFen
 {
@@ -67,7 +68,10 @@ namespace MellaFen
 					s.CopyTo(buffer);
 				}
 				IImage l;
-				Factory().CreateImageFromBuffer(buffer.ToArray(), (uint)buffer.Length, BufferDisposalFlag.BufferDisposalFlagNone, out l);
+				// The image reads the bytes where they lie whenever it is drawn, so they stay pinned.
+				byte[] bytes = buffer.ToArray();
+				GCHandle.Alloc(bytes, GCHandleType.Pinned);
+				Factory().CreateImageFromBuffer(bytes, (uint)bytes.Length, BufferDisposalFlag.BufferDisposalFlagNone, out l);
 				return l;
 			}
 			catch { return null; }
