@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Threading;
 using GAlarm;
 using Microsoft.Win32;
 using Xunit;
@@ -50,6 +52,37 @@ namespace Screen.Tests
 				File.Delete(file);
 				DeleteValues("Language");
 				Variables.Language = "english";
+			}
+		}
+
+		[Fact]
+		public void OneInstalledMazeIsAskedAgainWithItsOwnStart()
+		{
+			string mazes = Path.Combine(Functions.StartupPath, "mazes"), kept = mazes + ".kept";
+			Directory.Move(mazes, kept);
+			Directory.CreateDirectory(mazes);
+			File.Copy(Path.Combine(kept, "1.png"), Path.Combine(mazes, "1.png"));
+			File.Copy(Path.Combine(kept, "1_s.png"), Path.Combine(mazes, "1_s.png"));
+			File.WriteAllText(Path.Combine(mazes, "1.txt"), "192,74\n24,74\n");
+			frmMain frm = null;
+			try
+			{
+				System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = false;	// its images are let go without a message loop
+				frm = new frmMain(new Alarm { Labyrinth = true }, 0);
+				BindingFlags f = BindingFlags.Instance | BindingFlags.NonPublic;
+				Assert.Equal(1, ((System.Collections.ArrayList)typeof(frmMain).GetField("BallPositions", f).GetValue(frm)).Count);	// one start, from the first line
+
+				// the next quiz is the same maze again
+				Thread next = new Thread(() => typeof(frmMain).GetMethod("NextMaze", f).Invoke(frm, null)) { IsBackground = true };
+				next.Start();
+				Assert.True(next.Join(10000));
+			}
+			finally
+			{
+				if (frm != null) frm.Dispose();
+				System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = true;
+				Directory.Delete(mazes, true);
+				Directory.Move(kept, mazes);
 			}
 		}
 

@@ -464,6 +464,7 @@ namespace GAlarm
 								{
 									this.BallPositions.Add(strMP.Trim());
 									IsValid = true;
+									break;
 								}
 							}
 
@@ -2817,8 +2818,8 @@ namespace GAlarm
 			Random r = new Random();
 			int no = CurrentMaze;
 
-			// Picks a maze index different from the previous one.
-			while (no == CurrentMaze)
+			// Picks a maze index different from the previous one, unless it is the only one.
+			while (no < 0 || (no == CurrentMaze && MazeImages.Count > 1))
 			{
 				no = r.Next(0, MazeImages.Count);
 			}
