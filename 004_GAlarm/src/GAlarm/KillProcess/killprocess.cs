@@ -112,7 +112,7 @@ namespace GAlarm.KillProcess
                 pcPriClassBase = Util.GetUInt(aData, PriClassBaseOffset);
                 dwFlags = Util.GetUInt(aData, dwFlagsOffset);
                 // Trailing NUL characters left in the fixed-size field are trimmed.
-                szExeFile = Util.GetString(aData, ExeFileOffset, MAX_PATH).TrimEnd(new char[1]);
+                szExeFile = Util.GetString(aData, ExeFileOffset, MAX_PATH * 2).TrimEnd(new char[1]);
                 th32MemoryBase = Util.GetUInt(aData, MemoryBaseOffset);
                 th32AccessKey = Util.GetUInt(aData, AccessKeyOffset);
             }
