@@ -117,6 +117,7 @@ namespace ABmp
                             }
                             finally { if (org != null) org.Dispose(); }
                         }
+                        catch { g.Dispose(); g = null; bmp.Dispose(); throw; }
                         finally { if (g != null) g.Dispose(); }
                         return bmp;
                     }
