@@ -82,7 +82,9 @@ namespace MellaFen
 				int hStr = lblSize.Height * 2;
 				while (hStr > lblSize.Height && num > 4)
 				{
+					Font last = f;
 					f = new Font(f.Name, num, f.Style);
+					if (last != font) last.Dispose();
 					hStr = GetTextHeight(frm.CreateGraphics(), lblText, f, lblSize.Width);
 					if (hStr > lblSize.Height)
 					{
