@@ -58,6 +58,7 @@ namespace GAlarm
 			uint pdwLockedState;
 			result = SimGetPhoneLockedState(hSim, out pdwLockedState);
 			if(result != 0)	{
+				SimDeinitialize(hSim);
 				return false;
 			}
 
@@ -103,6 +104,7 @@ namespace GAlarm
 				// Enheden er låst, og vi gør et forsøg på at låse den op med pinkoden.
 				result = SimUnlockPhone(hSim, pin, null);
 				if(result != 0)	{
+					SimDeinitialize(hSim);
 					return false;
 				}
 				result = SimDeinitialize(hSim);
@@ -112,6 +114,8 @@ namespace GAlarm
 				flight.Initialize();
 				flight.EnablePhone();
 				flight.Shutdown();
+			} else {
+				SimDeinitialize(hSim);
 			}
 
 			return true;
