@@ -37,7 +37,7 @@ namespace GAlarm
             bool test = false;
 
             StringBuilder sb = new StringBuilder();
-            sb.Append(Functions.Now().Year.ToString("0000")).Append(Functions.Now().Month.ToString("00")).Append(Functions.Now().Day.ToString("00"));
+            sb.Append(Variables.AlarmStartTime.Year.ToString("0000")).Append(Variables.AlarmStartTime.Month.ToString("00")).Append(Variables.AlarmStartTime.Day.ToString("00"));
 
             // starting power requirement
             IntPtr iptrPowerRequirement = IntPtr.Zero;
