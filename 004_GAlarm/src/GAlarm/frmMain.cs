@@ -1010,7 +1010,7 @@ namespace GAlarm
 			else
 			{
 				myBall.myBall.Radius = (int)(yRatio * 14);
-				myBall.MaxMoveSpeed = (int)(14 * xRatio);
+				myBall.MaxMoveSpeed = (int)(14 * yRatio);
 			}
 
 			try
