@@ -1934,7 +1934,9 @@ namespace GAlarm
 			this.PrepareBackBuffer();
 
 			if (iWallpaper != null) myBackBufferGraphics.DrawImage(iWallpaper, 0, 0);
-			myBackBufferGraphics.DrawString(" ", new Font("Tahoma", 10, FontStyle.Bold), new SolidBrush(Color.Green), new RectangleF(-100, -100, 99, 99));
+			using (Font f = new Font("Tahoma", 10, FontStyle.Bold))
+			using (SolidBrush b = new SolidBrush(Color.Green))
+				myBackBufferGraphics.DrawString(" ", f, b, new RectangleF(-100, -100, 99, 99));
 
 			DoOnPaint(myBackBufferGraphics, DrawRect, frmM.CurrentSubpage, FullScreen);
 
@@ -1994,7 +1996,9 @@ namespace GAlarm
 					}
 					try
 					{
-						actBitmap = Rotator.RotateImage(this.Winkel, actBitmap);
+						Bitmap rotated = Rotator.RotateImage(this.Winkel, actBitmap);
+						actBitmap.Dispose();
+						actBitmap = rotated;
 					}
 					catch
 					{
@@ -2005,6 +2009,7 @@ namespace GAlarm
 						catch { }
 					}
 					e.Graphics.DrawImage(actBitmap, e.ClipRectangle.X, e.ClipRectangle.Y);
+					actBitmap.Dispose();
 
 					DisposeBackBuffer();
 					this.LastPaint = t;
@@ -2258,7 +2263,7 @@ namespace GAlarm
 				if (lblCalcClock.Text != Functions.Now().ToString(Variables.TimeFormat))
 				{
 					lblCalcClock.Text = Functions.Now().ToString(Variables.TimeFormat);
-					Invalidate(this.lblCalcClock.Rectangle);
+					Invalidate(this.SetRect(this.lblCalcClock.Rectangle));
 				}
 
 				if (frmM.CurrentSubpage.Name == "sMaze")
@@ -2829,6 +2834,7 @@ namespace GAlarm
 			//Create GImage Mazebitmap
 			try
 			{
+				if (this.LabyrinthImg != null) ((Bitmap)this.LabyrinthImg).Dispose();
 				this.LabyrinthImg = ASkin.PNGFromFile((string)MazeImages[CurrentMaze], AScale.FullWidth() * AScale.Ratio, AScale.FullHeight(true) * AScale.Ratio);
 			}
 			catch
@@ -4264,6 +4270,7 @@ namespace GAlarm
 			EntryProc.StartInfo = ProcInfo;
 			EntryProc.Start();
 			EntryProc.WaitForExit();
+			EntryProc.Dispose();
 		}
 
 		private void CancelLabyrinth()
