@@ -499,64 +499,67 @@ namespace GAlarm
 
 			if (File.Exists(Functions.StartupPath + "\\skins\\" + Variables.Skin + "\\positions.txt") == true)
 			{
+				StreamReader str = null;
 				try
 				{
-					using (StreamReader str = new StreamReader(Functions.StartupPath + "\\skins\\" + Variables.Skin + "\\positions.txt", System.Text.Encoding.Default))
+					str = new StreamReader(Functions.StartupPath + "\\skins\\" + Variables.Skin + "\\positions.txt", System.Text.Encoding.Default);
+
+					string strMP = "";
+					while ((strMP = str.ReadLine()) != null)
 					{
-						string strMP = "";
-						while ((strMP = str.ReadLine()) != null)
+						// Each line is read as "key=x,y,w,h" after trimming, lowercasing and
+						// removing spaces. A bad number throws, and the lines after it are
+						// skipped.
+						strMP = strMP.Trim().Replace(" ", "").ToLower();
+
+						if (strMP.StartsWith("minimize=") == true)
 						{
-							// Each line is read as "key=x,y,w,h" after trimming, lowercasing and
-							// removing spaces. A bad number throws, and the lines after it are
-							// skipped.
-							strMP = strMP.Trim().Replace(" ", "").ToLower();
+							string[] txt = strMP.Replace("minimize=", "").Split(',');
 
-							if (strMP.StartsWith("minimize=") == true)
-							{
-								string[] txt = strMP.Replace("minimize=", "").Split(',');
-
-								rectMinimize = new Rectangle(
-									Convert.ToInt32(txt[0]),
-									Convert.ToInt32(txt[1]),
-									Convert.ToInt32(txt[2]),
-									Convert.ToInt32(txt[3]));
-							}
-							else if (strMP.StartsWith("stop=") == true)
-							{
-								string[] txt = strMP.Replace("stop=", "").Split(',');
-								rectStop = new Rectangle(
-									Convert.ToInt32(txt[0]),
-									Convert.ToInt32(txt[1]),
-									Convert.ToInt32(txt[2]),
-									Convert.ToInt32(txt[3]));
-								// The old-style stop rectangle follows a skin's stop entry.
-								rectOldStop = rectStop;
-							}
-							else if (strMP.StartsWith("snooze=") == true)
-							{
-								string[] txt = strMP.Replace("snooze=", "").Split(',');
-								rectSnooze = new Rectangle(
-									Convert.ToInt32(txt[0]),
-									Convert.ToInt32(txt[1]),
-									Convert.ToInt32(txt[2]),
-									Convert.ToInt32(txt[3]));
-							}
-							else if (strMP.StartsWith("clock=") == true)
-							{
-								string[] txt = strMP.Replace("clock=", "").Split(',');
+							rectMinimize = new Rectangle(
+								Convert.ToInt32(txt[0]),
+								Convert.ToInt32(txt[1]),
+								Convert.ToInt32(txt[2]),
+								Convert.ToInt32(txt[3]));
+						}
+						else if (strMP.StartsWith("stop=") == true)
+						{
+							string[] txt = strMP.Replace("stop=", "").Split(',');
+							rectStop = new Rectangle(
+								Convert.ToInt32(txt[0]),
+								Convert.ToInt32(txt[1]),
+								Convert.ToInt32(txt[2]),
+								Convert.ToInt32(txt[3]));
+							// The old-style stop rectangle follows a skin's stop entry.
+							rectOldStop = rectStop;
+						}
+						else if (strMP.StartsWith("snooze=") == true)
+						{
+							string[] txt = strMP.Replace("snooze=", "").Split(',');
+							rectSnooze = new Rectangle(
+								Convert.ToInt32(txt[0]),
+								Convert.ToInt32(txt[1]),
+								Convert.ToInt32(txt[2]),
+								Convert.ToInt32(txt[3]));
+						}
+						else if (strMP.StartsWith("clock=") == true)
+						{
+							string[] txt = strMP.Replace("clock=", "").Split(',');
 
 
-								rectClock = new Rectangle(
-									Convert.ToInt32(txt[0]),
-									Convert.ToInt32(txt[1]),
-									Convert.ToInt32(txt[2]),
-									Convert.ToInt32(txt[3]));
-							}
+							rectClock = new Rectangle(
+								Convert.ToInt32(txt[0]),
+								Convert.ToInt32(txt[1]),
+								Convert.ToInt32(txt[2]),
+								Convert.ToInt32(txt[3]));
 						}
 					}
+
+					str.Close();
 				}
 				catch (Exception ex)
 				{
+					if (str != null) str.Close();
 					Debug.W("Load positions.txt", ex);
 				}
 			}
