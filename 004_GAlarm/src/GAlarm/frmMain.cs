@@ -464,6 +464,7 @@ namespace GAlarm
 								{
 									this.BallPositions.Add(strMP.Trim());
 									IsValid = true;
+									break;
 								}
 							}
 
@@ -498,9 +499,10 @@ namespace GAlarm
 
 			if (File.Exists(Functions.StartupPath + "\\skins\\" + Variables.Skin + "\\positions.txt") == true)
 			{
+				StreamReader str = null;
 				try
 				{
-					StreamReader str = new StreamReader(Functions.StartupPath + "\\skins\\" + Variables.Skin + "\\positions.txt", System.Text.Encoding.Default);
+					str = new StreamReader(Functions.StartupPath + "\\skins\\" + Variables.Skin + "\\positions.txt", System.Text.Encoding.Default);
 
 					string strMP = "";
 					while ((strMP = str.ReadLine()) != null)
@@ -557,6 +559,7 @@ namespace GAlarm
 				}
 				catch (Exception ex)
 				{
+					if (str != null) str.Close();
 					Debug.W("Load positions.txt", ex);
 				}
 			}
@@ -1009,7 +1012,7 @@ namespace GAlarm
 			else
 			{
 				myBall.myBall.Radius = (int)(yRatio * 14);
-				myBall.MaxMoveSpeed = (int)(14 * xRatio);
+				myBall.MaxMoveSpeed = (int)(14 * yRatio);
 			}
 
 			try
@@ -1934,7 +1937,9 @@ namespace GAlarm
 			this.PrepareBackBuffer();
 
 			if (iWallpaper != null) myBackBufferGraphics.DrawImage(iWallpaper, 0, 0);
-			myBackBufferGraphics.DrawString(" ", new Font("Tahoma", 10, FontStyle.Bold), new SolidBrush(Color.Green), new RectangleF(-100, -100, 99, 99));
+			using (Font f = new Font("Tahoma", 10, FontStyle.Bold))
+			using (SolidBrush b = new SolidBrush(Color.Green))
+				myBackBufferGraphics.DrawString(" ", f, b, new RectangleF(-100, -100, 99, 99));
 
 			DoOnPaint(myBackBufferGraphics, DrawRect, frmM.CurrentSubpage, FullScreen);
 
@@ -1994,7 +1999,9 @@ namespace GAlarm
 					}
 					try
 					{
-						actBitmap = Rotator.RotateImage(this.Winkel, actBitmap);
+						Bitmap rotated = Rotator.RotateImage(this.Winkel, actBitmap);
+						actBitmap.Dispose();
+						actBitmap = rotated;
 					}
 					catch
 					{
@@ -2005,6 +2012,7 @@ namespace GAlarm
 						catch { }
 					}
 					e.Graphics.DrawImage(actBitmap, e.ClipRectangle.X, e.ClipRectangle.Y);
+					actBitmap.Dispose();
 
 					DisposeBackBuffer();
 					this.LastPaint = t;
@@ -2258,7 +2266,7 @@ namespace GAlarm
 				if (lblCalcClock.Text != Functions.Now().ToString(Variables.TimeFormat))
 				{
 					lblCalcClock.Text = Functions.Now().ToString(Variables.TimeFormat);
-					Invalidate(this.lblCalcClock.Rectangle);
+					Invalidate(this.SetRect(this.lblCalcClock.Rectangle));
 				}
 
 				if (frmM.CurrentSubpage.Name == "sMaze")
@@ -2817,8 +2825,8 @@ namespace GAlarm
 			Random r = new Random();
 			int no = CurrentMaze;
 
-			// Picks a maze index different from the previous one.
-			while (no == CurrentMaze)
+			// Picks a maze index different from the previous one, unless it is the only one.
+			while (no < 0 || (no == CurrentMaze && MazeImages.Count > 1))
 			{
 				no = r.Next(0, MazeImages.Count);
 			}
@@ -2829,6 +2837,7 @@ namespace GAlarm
 			//Create GImage Mazebitmap
 			try
 			{
+				if (this.LabyrinthImg != null) ((Bitmap)this.LabyrinthImg).Dispose();
 				this.LabyrinthImg = ASkin.PNGFromFile((string)MazeImages[CurrentMaze], AScale.FullWidth() * AScale.Ratio, AScale.FullHeight(true) * AScale.Ratio);
 			}
 			catch
@@ -4264,6 +4273,7 @@ namespace GAlarm
 			EntryProc.StartInfo = ProcInfo;
 			EntryProc.Start();
 			EntryProc.WaitForExit();
+			EntryProc.Dispose();
 		}
 
 		private void CancelLabyrinth()
