@@ -187,27 +187,19 @@ namespace Sound.Tests
         public void MplayConnectsAgainAfterThePlayerRestarts()
         {
             mplay m = new mplay();
-            Process player = StartPlayer();
-            try
+            foreach (string song in new[] { "one", "two" })   // the player is stopped and started again
             {
-                m.AddSong(Wav("one", 5));
-                m.Next();
-                Assert.Equal("one", Shown(m));
-            }
-            finally
-            {
-                Stop(player);
-            }
-            player = StartPlayer();
-            try
-            {
-                m.AddSong(Wav("two", 5));
-                m.Next();
-                Assert.Equal("two", Shown(m));
-            }
-            finally
-            {
-                Stop(player);
+                Process player = StartPlayer();
+                try
+                {
+                    m.AddSong(Wav(song, 5));
+                    m.Next();
+                    Assert.Equal(song, Shown(m));
+                }
+                finally
+                {
+                    Stop(player);
+                }
             }
         }
 
