@@ -103,9 +103,11 @@ namespace GAlarm
 			// A day that none of the listed months has, such as 30 February, is never reached.
 			bool occurs = false;
 			foreach (string m in strM.Split(','))
+			{
+				int month = Convert.ToInt32(m);
 				foreach (string d in strD.Split(','))
-					if (Convert.ToInt32(m) >= 1 && Convert.ToInt32(m) <= 12 && Convert.ToInt32(d) >= 1
-						&& Convert.ToInt32(d) <= DateTime.DaysInMonth(2000, Convert.ToInt32(m))) occurs = true;
+					if (month >= 1 && month <= 12 && Convert.ToInt32(d) >= 1 && Convert.ToInt32(d) <= DateTime.DaysInMonth(2000, month)) occurs = true;
+			}
 			if (!occurs) return false;
 
 			//mesec
