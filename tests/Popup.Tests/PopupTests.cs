@@ -140,6 +140,9 @@ public class PopupTests
         DateTime next = DateTime.MinValue;
         Assert.False(Cron.NextExecution("0 7 30 2 *", DateTime.Now, ref next));
         Assert.False(Cron.NextExecution("0 7 31 4,6 *", DateTime.Now, ref next));
+        Assert.False(Cron.NextExecution("0 24 * * *", DateTime.Now, ref next));
+        Assert.False(Cron.NextExecution("60 7 * * *", DateTime.Now, ref next));
+        Assert.False(Cron.NextExecution("0 7 * * 8", DateTime.Now, ref next));
         Assert.True(Cron.NextExecution("0 7 29 2 *", DateTime.Now, ref next));
         Assert.Equal(new DateTime(next.Year, 2, 29, 7, 0, 0), next);
         Assert.True(Cron.NextExecution("00 07 01 * *", DateTime.Now, ref next));

@@ -70,7 +70,7 @@ namespace GAlarm
 
 		/// <summary>
 		/// Searches forward in whole minutes, recursing into the next month, day, hour or minute
-		/// until all fields match; false when the expression is malformed or names no day that occurs.
+		/// until all fields match; false when the expression is malformed or names no time that occurs.
 		/// </summary>
 		public static bool NextExecution(string T, DateTime Now, ref DateTime Next)
 		{
@@ -100,7 +100,8 @@ namespace GAlarm
 			// value containing the digit 7.
 			string strDD = ConvertValue(predv[4].Replace("*", "0-6")).Replace("7", "0");
 			if (strMM == "" || strHH == "" || strD == "" || strM == "" || strDD == "") return false;
-			// A day that none of the listed months has, such as 30 February, is never reached.
+			// A day that none of the listed months has, such as 30 February, is never reached, nor
+			// is a time or weekday past the clock's and the week's, such as hour 24.
 			bool occurs = false;
 			foreach (string m in strM.Split(','))
 			{
@@ -108,7 +109,9 @@ namespace GAlarm
 				foreach (string d in strD.Split(','))
 					if (month >= 1 && month <= 12 && Convert.ToInt32(d) >= 1 && Convert.ToInt32(d) <= DateTime.DaysInMonth(2000, month)) occurs = true;
 			}
-			if (!occurs) return false;
+			if (!occurs || Array.TrueForAll(strHH.Split(','), v => Convert.ToInt32(v) > 23)
+				|| Array.TrueForAll(strMM.Split(','), v => Convert.ToInt32(v) > 59)
+				|| Array.TrueForAll(strDD.Split(','), v => Convert.ToInt32(v) > 6)) return false;
 
 			//mesec
 			bool istar = false;
