@@ -65,10 +65,15 @@ namespace Screen.Tests
 			File.Copy(Path.Combine(kept, "1_s.png"), Path.Combine(mazes, "1_s.png"));
 			File.WriteAllText(Path.Combine(mazes, "1.txt"), "192,74\n24,74\n");
 			frmMain frm = null;
+			string device = Environment.GetEnvironmentVariable("DEVICE_STATE_DIR");
+			string own = Path.Combine(Path.GetTempPath(), "mazetest-" + Guid.NewGuid().ToString("N"));
 			try
 			{
+				// The screen is not closed, so what it sets on the phone goes to a phone of its own,
+				// and it leaves the ring volume in the registry as the other tests find it.
+				Environment.SetEnvironmentVariable("DEVICE_STATE_DIR", own);
 				System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = false;	// its images are let go without a message loop
-				frm = new frmMain(new Alarm { Labyrinth = true }, 0);
+				frm = new frmMain(new Alarm { Labyrinth = true, ForceVolume = false }, 0);
 				BindingFlags f = BindingFlags.Instance | BindingFlags.NonPublic;
 				Assert.Equal(1, ((System.Collections.ArrayList)typeof(frmMain).GetField("BallPositions", f).GetValue(frm)).Count);	// one start, from the first line
 
@@ -80,6 +85,8 @@ namespace Screen.Tests
 			finally
 			{
 				if (frm != null) frm.Dispose();
+				Environment.SetEnvironmentVariable("DEVICE_STATE_DIR", device);
+				if (Directory.Exists(own)) Directory.Delete(own, true);
 				System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = true;
 				Directory.Delete(mazes, true);
 				Directory.Move(kept, mazes);
